@@ -1,0 +1,8 @@
+namespace CyreRo.Helpers
+{
+    public interface IBaseURL
+    {
+        string GetBasePath();
+
+    }
+}

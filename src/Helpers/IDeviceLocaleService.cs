@@ -1,0 +1,7 @@
+namespace CyreRo.Helpers
+{
+    public interface IDeviceLocaleService
+    {
+        string GetLocalRegion();
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyreRo.Helpers
+{
+    public enum ServerConnectionStatus
+    {
+        NotConnected,
+        Connected,
+        Connecting
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyreRo.Helpers
+{
+    public enum TogglerViewAction
+    {
+        Datapoint,
+        Date,
+        None
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+
+namespace CyreRo.Services
+{
+    public class ApiHttpClient : IApiHttpClient
+    {
+        HttpClient httpClient;
+        public ApiHttpClient()
+        {
+            HttpClientHandler _handler = new HttpClientHandler();
+
+            _handler.ServerCertificateCustomValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
+            {
+                return ServerCertificateCustomValidation(sender, cert, chain, sslPolicyErrors);
+            };
+            httpClient = new HttpClient(_handler);
+        }
+
+        static bool ServerCertificateCustomValidation(HttpRequestMessage requestMessage, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors sslErrors)
+        {
+            var validateCertInformation = certificate.Subject;
+            int commonNameIndex = validateCertInformation.IndexOf("CN=");
+            string ipOnly = commonNameIndex >= 0 ? validateCertInformation.Substring(commonNameIndex) : string.Empty;
+            if (!string.IsNullOrEmpty(ipOnly))
+            {
+                int commaIndex = ipOnly.IndexOf(",");
+                ipOnly = (commaIndex >= 0 ? ipOnly.Substring(3, commaIndex - 3) : ipOnly.Substring(3)).ToLower();
+                if (sslErrors != SslPolicyErrors.None)
+                {
+                    //Check if the url is pure domain name or IP  
+                    string Url = requestMessage.RequestUri.Host.ToLower();
+                    if (ipOnly.Contains("."))
+                    {
+                        foreach (var ipAddress in Dns.GetHostAddresses(Url))
+                        {
+                            if (ipOnly == ipAddress.ToString())
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    else if (Url.Contains("."))
+                    {
+                        foreach (var ipAddress in Dns.GetHostAddresses(ipOnly))
+                        {
+                            if (requestMessage.RequestUri.Host == ipAddress.ToString())
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    else if (Url == ipOnly)
+                    {
+                        return true;
+                    }
+                }
+            }
+            Console.WriteLine(string.Format("Errors: {0}", sslErrors));
+            return sslErrors == SslPolicyErrors.None;
+        }
+
+        public async Task<HttpResponseMessage> GetAsync(string apiUrl)
+        {
+            ValidateUrl(apiUrl);
+            var response = await httpClient.GetAsync(apiUrl);
+            return response;
+        }
+
+        public HttpResponseMessage PostAsync(string apiUrl, HttpContent content)
+        {
+            ValidateUrl(apiUrl);
+            var response = httpClient.PostAsync(apiUrl, content).Result;
+            return response;
+        }
+
+        public async Task<HttpResponseMessage> SendAsync(string apiUrl, HttpContent content, int timeout = 0)
+        {
+            ValidateUrl(apiUrl);
+
+            HttpRequestMessage httpRequestMessage = new HttpRequestMessage
+            {
+                RequestUri = new Uri(apiUrl),
+                Method = HttpMethod.Post,
+                Content = content
+            };
+
+            httpRequestMessage.Headers.Clear();
+            httpRequestMessage.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/x-www-form-urlencoded"));
+            httpRequestMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+
+            return await httpClient.SendAsync(httpRequestMessage);
+        }
+
+        void ValidateUrl(string apiUrl)
+        {
+            if (string.IsNullOrWhiteSpace(apiUrl))
+            {
+                throw new ArgumentNullException("ApiUrl cannot be null or empty.");
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyreRo.Services
+{
+    public class MobileServiceResponse
+    {
+        public int Code { get; set; }
+        public object Msg { get; set; }
+    }
+}
