@@ -59,7 +59,7 @@ namespace CyreRo
                 // The first specific culture whose region matches wins. A region with several
                 // languages, such as CA, may resolve to en-CA or fr-CA.
                 var culture = CultureInfo.GetCultures(CultureTypes.SpecificCultures).FirstOrDefault(culture =>
-                new RegionInfo(culture.LCID).EnglishName == regionName);
+                new RegionInfo(culture.Name).EnglishName == regionName);
                 if (culture != null)
                 {
                     cultureInfo = culture;

@@ -70,7 +70,7 @@ namespace CyreRo.Services
 
                         // Not awaited, so the login result is returned before the credentials are
                         // stored and any failure in that save is never seen here.
-                        _localDbService.SaveUserDetail(loginModel).ConfigureAwait(false);
+                        Task.Run(() => _localDbService.SaveUserDetail(loginModel)).ConfigureAwait(false);
                         _loggerService.Log(LogLevel.Information, $"{MethodBase.GetCurrentMethod()} Saving UserDetail Completed");
                     }
                     else if (loginResponse.Code == ServiceResponseCode.InvalidServiceResponse)
@@ -166,7 +166,7 @@ namespace CyreRo.Services
                     {
                         // Not awaited; the freshly fetched list is returned whether or not the
                         // local save succeeds.
-                        _localDbService.SaveQuickLinks(quickLinks).ConfigureAwait(false);
+                        Task.Run(() => _localDbService.SaveQuickLinks(quickLinks)).ConfigureAwait(false);
                         _loggerService.Log(LogLevel.Information, $"QuickLinks saved to local DB");
                     }
                     else

@@ -4,7 +4,6 @@ using CyreRo.Languages;
 using CyreRo.Models;
 using CyreRo.Services;
 using CyreRo.ServiceModels;
-using CyreRo.Utilities;
 using CyreRo.Views;
 using System;
 using Xamarin.Essentials;

@@ -4,7 +4,6 @@ using CyreRo.Models;
 using CyreRo.ServiceModels;
 using CyreRo.Services;
 using CyreRo.Views;
-using CyreRo.Views.Popup;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using CyreRo.Models;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using AppResources = CyreRo.Languages.LocalizationResourceManager;
 using ScannerHelpers = CyreRo.Helpers.ScannerHelper;

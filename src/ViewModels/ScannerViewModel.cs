@@ -2,7 +2,6 @@ using CyreRo.Helpers;
 using CyreRo.Models;
 using System;
 using System.Windows.Input;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using ZXing;
 using AppResources = CyreRo.Languages.LocalizationResourceManager;

@@ -6,18 +6,14 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.CommunityToolkit.UI.Views;
 
 using CyreRo.Helpers;
-using CyreRo.DataAccess;
-using CyreRo.DataModels;
 using CyreRo.Languages;
 using CyreRo.ViewModels;
-using CyreRo.ViewModels.Base;
 
 using Microcharts;
 using Microcharts.Forms;
 
 namespace CyreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataPointEntryView : ContentPage
     {
         Grid ChartUI;
@@ -28,34 +24,6 @@ namespace CyreRo.Views
         ChartView PointChartView;
         ChartView UpperLimitChartView;
         ChartView LowerLimitCharView;
-
-        public DataPointEntryView()
-        {
-            // InitializeComponent creates ChartUI, ExpandChart and PlaceholderChartView, so it
-            // must run before any of them is used below.
-            InitializeComponent();
-        
-            AbsoluteLayout layout = new AbsoluteLayout
-            {
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                WidthRequest = 500
-            };
-            // This layout becomes ChartUI.Children[0] only because ChartUI was built holding
-            // ExpandChart, which is then Children[1]; the toggle handler relies on this index.
-            ChartUI.Children.Add(layout);
-
-            // Tapping either the placeholder chart or the rotated panel runs the same toggle, so
-            // one tap opens it and the next closes it.
-            PlaceholderChartView.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => OnExpanCollapseTapped(this, new EventArgs()))
-            });
-
-            ExpandChart.GestureRecognizers.Add(new TapGestureRecognizer
-            {
-                Command = new Command(() => OnExpanCollapseTapped(this, new EventArgs()))
-            });
-        }
 
         void OnExpanCollapseTapped(object sender, EventArgs e)
         {

@@ -7,7 +7,6 @@ using System.Numerics;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DeviceOrientation = Xamarin.Essentials.DeviceOrientation;
 
 namespace CyreRo.Views
 {
@@ -91,7 +90,30 @@ namespace CyreRo.Views
                     BackgroundColor = SkiaSharp.SKColor.Empty
                 };
 
+            // InitializeComponent creates ChartUI, ExpandChart and PlaceholderChartView, so it
+            // must run before any of them is used below.
             InitializeComponent();
+        
+            AbsoluteLayout layout = new AbsoluteLayout
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                WidthRequest = 500
+            };
+            // This layout becomes ChartUI.Children[0] only because ChartUI was built holding
+            // ExpandChart, which is then Children[1]; the toggle handler relies on this index.
+            ChartUI.Children.Add(layout);
+
+            // Tapping either the placeholder chart or the rotated panel runs the same toggle, so
+            // one tap opens it and the next closes it.
+            PlaceholderChartView.GestureRecognizers.Add(new TapGestureRecognizer
+            {
+                Command = new Command(() => OnExpanCollapseTapped(this, new EventArgs()))
+            });
+
+            ExpandChart.GestureRecognizers.Add(new TapGestureRecognizer
+            {
+                Command = new Command(() => OnExpanCollapseTapped(this, new EventArgs()))
+            });
         }
 
         protected override void OnDisappearing()

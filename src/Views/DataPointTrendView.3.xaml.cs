@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataPointTrendView : ContentView
     {
         /// <summary>

@@ -6,14 +6,24 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace CyreRo.Views
 {
+    /// <summary>
+    ///  Screen for display de DataPoint trend data of analysed location
+    /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
 
     public partial class DataPointTrendView : ContentView
     {
+        /// <summary>
+        /// Constructor of DataPointTrendView
+        /// </summary>
         public DataPointTrendView()
 
         {
+            // Builds the control tree from the compiled XAML, including the six stacked chart
+            // views, so the named fields exist only after this call; touching them earlier throws
+            // a NullReferenceException.
             InitializeComponent();
+            TrendTable.ItemTemplate = new DataTemplate(CreateTrendItemView);
             MessagingCenter.Subscribe<DataPointEntryViewModel, string>(this, "Chart", (args, msg) =>
             {
                 DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;

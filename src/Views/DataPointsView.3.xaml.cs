@@ -1,9 +1,6 @@
 using System;
 using CyreRo.Languages;
 using CyreRo.Models;
-using CyreRo.Services.Interfaces;
-using CyreRo.ViewModels.QuickLinks;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

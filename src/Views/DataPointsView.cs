@@ -11,6 +11,14 @@ namespace CyreRo.Views
 {
 	public partial class DataPointsView : ContentPage
 	{
+		private DataPointsView DataPointInterface;
+		private Entry SearchBar;
+		private StackLayout ColumnBar;
+		private SwipeGestureRecognizer SwipeUp;
+		private SwipeGestureRecognizer SwipeDown;
+		private ImageButton DatapointView;
+		private ImageButton ClockDateView;
+
 		private void InitializeComponent ()
 		{
 			var inverseBoolConverter = new InverseBoolConverter ();
@@ -316,13 +324,7 @@ namespace CyreRo.Views
 			// The two lists share one grid cell. They bind IsDateViewVisible with opposite senses,
 			// so exactly one of them is visible.
 			dataPointList.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsDateViewVisible", converter: inverseBoolConverter));
-			var dataPointTemplateLoader = new DataPointTemplateLoader ();
-			var dataPointTemplate = new DataTemplate (dataPointTemplateLoader.LoadDataTemplate);
-			// The template loader receives the chain of enclosing elements, from the template
-			// outward to the page. Keep this order if the layout nesting changes, so it matches
-			// the actual parents.
-			dataPointTemplateLoader.parentValues = new object[] { dataPointTemplate, dataPointList, listGrid, datapointStack, rootStack, this };
-			dataPointTemplateLoader.root = this;
+			var dataPointTemplate = new DataTemplate (LoadDataPointItem);
 			dataPointList.ItemTemplate = dataPointTemplate;
 			listGrid.Children.Add (dataPointList);
 
@@ -334,12 +336,7 @@ namespace CyreRo.Views
 			dateList.BackgroundColor = Color.White;
 			dateList.SelectionMode = SelectionMode.None;
 			dateList.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsDateViewVisible"));
-			var dateTemplateLoader = new DateTemplateLoader ();
-			var dateTemplate = new DataTemplate (dateTemplateLoader.LoadDataTemplate);
-			// This uses the same parent chain as the data-point template, because both lists sit
-			// in the same listGrid.
-			dateTemplateLoader.parentValues = new object[] { dateTemplate, dateList, listGrid, datapointStack, rootStack, this };
-			dateTemplateLoader.root = this;
+			var dateTemplate = new DataTemplate (LoadDataTemplate);
 			dateList.ItemTemplate = dateTemplate;
 			listGrid.Children.Add (dateList);
 

@@ -7,8 +7,15 @@ namespace CyreRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataPointsView : ContentPage
     {
+        /// <summary>
+        /// Parameterless constructor so the page can be created from XAML or navigation without
+        /// arguments.
+        /// </summary>
         public DataPointsView()
         {
+            // Must run first; it builds the page from the compiled XAML before any named element
+            // exists.
+            InitializeComponent();
         }
 
         private DataTemplate CreateDataPointTemplate()
