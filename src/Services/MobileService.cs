@@ -243,9 +243,10 @@ namespace CyreRo.Services
 
                         _loggerService.Log(LogLevel.Information, $"SaveAcquisitionData to Local DB Completed");
 
-                        // Blocks on the sync, and its result replaces the server's Success, so a
-                        // failed pending record makes this save report failure too.
-                        dataResponse = SyncOfflineDataToService().Result;
+                        // Awaits the sync (blocking on it on the main thread would deadlock its
+                        // requests); its result replaces the server's Success, so a failed
+                        // pending record makes this save report failure too.
+                        dataResponse = await SyncOfflineDataToService();
 
                         _loggerService.Log(LogLevel.Information, $"SyncOfflineDataToService Completed");
                     }

@@ -48,6 +48,8 @@ namespace CyreRo.ViewModels
             ItemCommand = new Command<string>(ItemClicked);
             ShowLogs = App.EnableLogs;
             IsDataSyncPending = false;
+            // The title follows the Language tab; AboutView has no OnAppearing to set it again.
+            MessagingCenter.Subscribe<LocalizationResourceManager>(this, "toggle_lang", (_) => Title = AppResources.AboutPageTitle);
         }
 
         public override void OnDisappearing()

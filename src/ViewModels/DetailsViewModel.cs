@@ -317,6 +317,8 @@ namespace CyreRo.ViewModels
             }
             else if (titleName.ToLower().Equals("logs"))
             {
+                Title = titleName;
+
                 // The timing log is read from Time.txt in the app's local data folder; each line
                 // becomes one HTML line followed by a <br>.
                 var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Time.txt");

@@ -411,6 +411,7 @@ namespace CyreRo.ViewModels
         /// </summary>
         private void OnLanguageChange()
         {
+            Title = AppResources.LoginPageTitle;
             SetLoginButtonText();
         }
         #endregion

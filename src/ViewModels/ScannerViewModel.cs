@@ -96,6 +96,9 @@ namespace CyreRo.ViewModels
         public override void OnAppearing()
         {
             DisplaySearchingView = false;
+            // The page builds a fresh scanner on every appearance; it scans again after a return.
+            IsScanning = true;
+            IsAnalyzing = true;
             IsDataSyncPending = false;
             base.OnAppearing();
         }

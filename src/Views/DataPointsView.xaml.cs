@@ -18,6 +18,22 @@ namespace CyreRo.Views
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The view model reloads its data (e.g. a reading saved on the data entry page) and
+        /// subscribes to its messages while the page is shown.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModelLocator.OnAppearing(BindingContext);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            ViewModelLocator.OnDisappearing(BindingContext);
+        }
+
         private DataTemplate CreateDataPointTemplate()
         {
             // The template calls LoadDataPointItem once per realized row, so every row gets its

@@ -29,6 +29,11 @@ namespace MobileApiServer
         /// </summary>
         public bool Unavailable { get; set; }
 
+        /// <summary>
+        /// The data held; a test may change it between the app's calls.
+        /// </summary>
+        public SeedData Data => _data;
+
         public ApiReply Login(string username, string password, string language)
         {
             lock (_lock)

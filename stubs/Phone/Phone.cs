@@ -50,6 +50,11 @@ namespace Phone
                 System.Net.Http.HttpClient.DefaultProxy = radio;
             }
             SetNetwork(true);
+            // The earlier start ends as its process would: its page leaves, its handlers go.
+            if (Current?.shownRoot != null)
+                using (PhoneThread.Enter())
+                    Current.shownRoot.SendDisappearing();
+            Xamarin.Essentials.Connectivity.Reset();
             PhoneThread.Reset();
             Device.PlatformServices = new PhonePlatformServices();
             Device.Info = new PhoneDeviceInfo();

@@ -29,6 +29,13 @@ namespace Xamarin.Essentials
 
         public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
 
+        // A new start of the app on the phone: the earlier start's handlers are gone with it.
+        internal static void Reset()
+        {
+            ConnectivityChanged = null;
+            NetworkAccess = NetworkAccess.Internet;
+        }
+
         // The phone's network switch; raises ConnectivityChanged only on a change.
         internal static void SetNetworkAccess(NetworkAccess access)
         {

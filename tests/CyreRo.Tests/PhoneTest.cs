@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -28,6 +29,7 @@ namespace CyreRo.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("cyrero-").FullName);
             App.DemoData = null;
             App.IsDataSynced = true;
+            App.Language = new CultureInfo("en-US");
         }
 
         protected Phone Start(string region = "US")
@@ -52,7 +54,7 @@ namespace CyreRo.Tests
 
         protected void Login(string username = "anna", string password = "anna123")
         {
-            Phone.Tap("Login");
+            Phone.TapTab("Login");
             Phone.Type("EntryLogin", username);
             Phone.Type("EntryPassword", password);
             Phone.Tap("ButtonLogin");
@@ -61,6 +63,7 @@ namespace CyreRo.Tests
         public void Dispose()
         {
             Phone?.Network(true);
+            Phone?.Camera(true);
             Server?.StopAsync().GetAwaiter().GetResult();
         }
     }

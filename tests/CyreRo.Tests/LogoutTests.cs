@@ -1,0 +1,49 @@
+using Xunit;
+
+namespace CyreRo.Tests
+{
+    using Phone;
+
+    // Job 14: the Logout tab turns demo mode off and returns to the login screen.
+    public class LogoutTests : PhoneTest
+    {
+        [Fact]
+        public void LogoutReturnsToTheLoginPageWithDemoModeOff()
+        {
+            Start();
+            Phone.TapTab("Demo");
+            Phone.Tap("ButtonLogin");
+            Phone.TapTab("Logout");
+            var screen = Screen;
+            Assert.StartsWith("LoginView in ShellContainer", screen);
+            Assert.Contains("tabs: [Login] Server Demo About Deutsch", screen);
+
+            // Out of demo mode, empty fields no longer sign in.
+            Phone.Tap("ButtonLogin");
+            Assert.Contains("ErrorMessage Label \"Please enter your username and password.\"", Screen);
+        }
+
+        [Fact]
+        public void LogoutDropsTheDemoReadings()
+        {
+            Start();
+            Phone.TapTab("Demo");
+            Phone.Tap("ButtonLogin");
+            Phone.Tap("#0");
+            Phone.Tap("DatapointView");
+            Phone.Tap("#0");
+            Phone.Type("entryCounter", "12345");
+            Phone.Tap("btnSave");
+            Phone.Back();
+            Assert.Contains("CurrentValue Label \"12,345\"", Screen);
+
+            Phone.Back();
+            Phone.TapTab("Logout");
+            Phone.TapTab("Demo");
+            Phone.Tap("ButtonLogin");
+            Phone.Tap("#0");
+            Phone.Tap("DatapointView");
+            Assert.DoesNotContain("12,345", Screen);
+        }
+    }
+}
