@@ -595,7 +595,9 @@ namespace CyreRo.ViewModels
             var previousTime = DateTimeConvertor.ToDateTime(previousReading?.Timestamp ?? installTimestamp, DateTimeKind.Local);
 
             var periodDate = GetPeriodDate(acquisitionTime);
-            DataEntryHelper.CalculateInterpolationValue(acquisitionTime, periodDate, previousTime, _counterValue.Value, previousCounter, DatapointInfo.Counter, out double periodCounter);
+            // Interpolated, never projected past the reading: a period date still ahead takes the
+            // reading itself, so a later period's counter can't fall below it.
+            DataEntryHelper.CalculateInterpolationValue(acquisitionTime, periodDate < acquisitionTime ? periodDate : acquisitionTime, previousTime, _counterValue.Value, previousCounter, DatapointInfo.Counter, out double periodCounter);
             // Without an earlier interpolated counter the period's consumption runs from the
             // previous reading.
             var previousPeriodCounter = DataEntryHelper.GetPrevInterpolatedCounter(periodDate)?.Value ?? previousCounter;
@@ -610,7 +612,10 @@ namespace CyreRo.ViewModels
                 EntryValueTimestamp = acquisitionTimestamp,
                 CountValue = periodCounter,
                 CountValueTimestamp = periodTimestamp,
-                Value = DataEntryHelper.CalculateConsumption(periodCounter, previousPeriodCounter, DatapointInfo.Counter?.Constant),
+                // A falling period counter ran over the counter's range, as in UpdateConsumption.
+                Value = periodCounter < previousPeriodCounter
+                    ? DataEntryHelper.CalculateCounterConsumptionValue(previousPeriodCounter, periodCounter, DatapointInfo.Counter)
+                    : DataEntryHelper.CalculateConsumption(periodCounter, previousPeriodCounter, DatapointInfo.Counter?.Constant),
                 ValueTimestamp = periodTimestamp
             };
         }

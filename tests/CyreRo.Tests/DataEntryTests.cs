@@ -81,7 +81,6 @@ namespace CyreRo.Tests
             var row = Regex.Matches(Item(Screen, 0), "Label \"(.*)\"").Select(m => m.Groups[1].Value).ToList();
             Assert.Equal(period.ToString("d"), row[0]);
             var counter = double.Parse(row[1], CultureInfo.CurrentCulture);
-            Assert.NotEqual(1100, counter);
             Assert.InRange(counter, 1000, 1200);
             Assert.Equal(Math.Round(counter * 10, 3), double.Parse(row[2], CultureInfo.CurrentCulture));
 
@@ -156,6 +155,28 @@ namespace CyreRo.Tests
             Assert.Empty(meter.CountValues);
             Phone.Tap("TrendTab");
             Assert.DoesNotContain("1,000", Screen);
+        }
+
+        [Fact]
+        public void ASaveAcrossACounterRolloverStoresAPositivePeriodConsumptionOnTheServer()
+        {
+            Start();
+            ConnectToServer();
+            Login();
+            Phone.Tap("#0");
+            Phone.Tap("DatapointView");
+            Phone.Tap("Gas_Boiler_01");
+            // Server seed meter 3002: range 0 - 99999, constant 10, last reading 47.606 after the
+            // rollover, last period counter 99,996.116 from before it.
+            Phone.Type("entryCounter", "150.25");
+            Assert.Contains("lblConsumptionValue Label \"1,026.44\"", Screen);
+            Phone.Tap("btnSave");
+
+            var gas = Store.Data.Datapoints.Single(d => d.ID == 3002);
+            var counter = gas.CountValues.Last();
+            Assert.InRange(counter.Value, 47.606, 150.25);
+            // (99999 - 99996.116 + counter - 0) x 10
+            Assert.Equal((99999 - 99996.116 + counter.Value) * 10, gas.Values.Single(r => r.Timestamp == counter.Timestamp).Value, 3);
         }
 
         private void OpenElectricityMeter()

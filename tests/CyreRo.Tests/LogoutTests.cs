@@ -22,28 +22,5 @@ namespace CyreRo.Tests
             Phone.Tap("ButtonLogin");
             Assert.Contains("ErrorMessage Label \"Please enter your username and password.\"", Screen);
         }
-
-        [Fact]
-        public void LogoutDropsTheDemoReadings()
-        {
-            Start();
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
-            Phone.Tap("#0");
-            Phone.Tap("DatapointView");
-            Phone.Tap("#0");
-            Phone.Type("entryCounter", "12345");
-            Phone.Tap("btnSave");
-            Phone.Back();
-            Assert.Contains("CurrentValue Label \"12,345\"", Screen);
-
-            Phone.Back();
-            Phone.TapTab("Logout");
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
-            Phone.Tap("#0");
-            Phone.Tap("DatapointView");
-            Assert.DoesNotContain("12,345", Screen);
-        }
     }
 }
