@@ -188,21 +188,5 @@ namespace CyreRo.Tests
             Phone.Tap("DatapointView");
             Phone.Tap("#0");
         }
-
-        // The trend row of now: monthly periods run from the 16th to the 16th and are named by
-        // the 1st of the month they end in.
-        private static DateTime CurrentPeriod()
-        {
-            var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
-            return DateTime.Today.Day > 15 ? first.AddMonths(1) : first;
-        }
-
-        // The screen lines of list item #n.
-        private static string Item(string screen, int n)
-        {
-            var match = Regex.Match(screen, $@"#{n}\b[\s\S]*?(?=#\d+\b|$)");
-            Assert.True(match.Success, $"no item #{n}");
-            return match.Value;
-        }
     }
 }

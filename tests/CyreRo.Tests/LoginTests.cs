@@ -65,7 +65,7 @@ namespace CyreRo.Tests
             ConnectToServer();
             Phone.Tap("Login");
             Phone.Tap("RememberMe");
-            SignIn("anna", "wrong");
+            Login("anna", "wrong");
 
             var screen = Screen;
             Assert.Contains("RememberMe Image checkbox_checked", screen);
@@ -81,16 +81,16 @@ namespace CyreRo.Tests
             ConnectToServer();
             Login("ben", "ben123");
             Phone.TapTab("Logout");
-            SignIn("anna", "anna123");
+            Login("anna", "anna123");
             Phone.TapTab("Logout");
             Phone.Network(false);
 
-            SignIn("ben", "ben123");
+            Login("ben", "ben123");
             Assert.Contains("ErrorMessage Label \"Invalid username or password.\"", Screen);
-            SignIn("anna", "wrong");
+            Login("anna", "wrong");
             Assert.Contains("ErrorMessage Label \"Invalid username or password.\"", Screen);
 
-            SignIn("anna", "anna123");
+            Login("anna", "anna123");
             var screen = Screen;
             Assert.StartsWith("QuickLinksView", screen);
             Assert.Contains("QuickLinkLbl Label \"Warehouse\"", screen);
@@ -105,7 +105,7 @@ namespace CyreRo.Tests
             Phone.TapTab("Logout");
             Store.Unavailable = true;
 
-            SignIn("anna", "anna123");
+            Login("anna", "anna123");
             var screen = Screen;
             Assert.StartsWith("QuickLinksView", screen);
             Assert.Contains("QuickLinkLbl Label \"Warehouse\"", screen);
@@ -151,17 +151,6 @@ namespace CyreRo.Tests
             Assert.StartsWith("LoginView", screen);
             Assert.Contains("ButtonLogin Button \"Login\"", screen);
             Assert.DoesNotContain("ErrorMessage", screen);
-        }
-
-        /// <summary>
-        /// Login from the login screen itself, where Tap("Login") would hit the Login button.
-        /// </summary>
-        private void SignIn(string username, string password)
-        {
-            Phone.TapTab("Login");
-            Phone.Type("EntryLogin", username);
-            Phone.Type("EntryPassword", password);
-            Phone.Tap("ButtonLogin");
         }
 
         private static void Hold(IAsyncResult result)

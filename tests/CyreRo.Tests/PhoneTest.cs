@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using MobileApiServer;
@@ -58,6 +59,22 @@ namespace CyreRo.Tests
             Phone.Type("EntryLogin", username);
             Phone.Type("EntryPassword", password);
             Phone.Tap("ButtonLogin");
+        }
+
+        // The period of now in the monthly demo meters' views: monthly periods run from the 16th
+        // to the 16th and are named by the 1st of the month they end in.
+        protected static DateTime CurrentPeriod()
+        {
+            var first = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            return DateTime.Today.Day > 15 ? first.AddMonths(1) : first;
+        }
+
+        // The screen lines of list item #n.
+        protected static string Item(string screen, int n)
+        {
+            var match = Regex.Match(screen, $@"#{n}\b[\s\S]*?(?=#\d+\b|$)");
+            Assert.True(match.Success, $"no item #{n}");
+            return match.Value;
         }
 
         public void Dispose()
