@@ -135,9 +135,7 @@ namespace CyreRo.Tests
         [Fact]
         public void AReadingBeforeTheInstallDateIsRefusedAndNotSaved()
         {
-            Start();
-            Phone.Tap("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             // The demo meters are installed at midnight, so the date picker (from the install day
             // on) offers no earlier time; this one is installed at noon.
             var meter = App.DemoData.Values.Cast<MatrixInfo>().SelectMany(m => m.Data).Single(d => d.Name == "e_Electricity_Hall_01");
@@ -181,9 +179,7 @@ namespace CyreRo.Tests
 
         private void OpenElectricityMeter()
         {
-            Start();
-            Phone.Tap("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.Tap("#0");
             Phone.Tap("DatapointView");
             Phone.Tap("#0");

@@ -120,9 +120,7 @@ namespace CyreRo.Tests
 
         private void OpenDemoSite()
         {
-            Start();
-            Phone.Tap("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.Tap("#0");
         }
     }

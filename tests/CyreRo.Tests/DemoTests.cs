@@ -15,9 +15,7 @@ namespace CyreRo.Tests
         [Fact]
         public void DemoLoginShowsTheThreeDemoSitesWithTheirSixMeters()
         {
-            Start();
-            Phone.Tap("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
 
             var screen = Screen;
             Assert.StartsWith("QuickLinksView", screen);
@@ -40,9 +38,7 @@ namespace CyreRo.Tests
         [Fact]
         public void ADemoReadingLivesInMemoryOnlyAndIsGoneAfterLogout()
         {
-            Start();
-            Phone.Tap("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.Tap("#0");
             Phone.Tap("DatapointView");
             Phone.Tap("#0");

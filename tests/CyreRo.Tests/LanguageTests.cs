@@ -51,9 +51,7 @@ namespace CyreRo.Tests
         [Fact]
         public void DemoQuickLinksAndDataPointsFollowTheLanguage()
         {
-            Start();
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.TapTab("Language");
             var screen = Screen;
             Assert.Contains("tabs: [QuickLinks] Info Scannen English Logout", screen);

@@ -10,9 +10,7 @@ namespace CyreRo.Tests
         [Fact]
         public void LogoutReturnsToTheLoginPageWithDemoModeOff()
         {
-            Start();
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.TapTab("Logout");
             var screen = Screen;
             Assert.StartsWith("LoginView in ShellContainer", screen);

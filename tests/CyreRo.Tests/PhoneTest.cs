@@ -41,6 +41,14 @@ namespace CyreRo.Tests
 
         protected string Screen => Phone.Show();
 
+        /// <summary>Starts the app and signs in to demo mode: Demo tab, Login with empty fields.</summary>
+        protected void StartDemo()
+        {
+            Start();
+            Phone.TapTab("Demo");
+            Phone.Tap("ButtonLogin");
+        }
+
         /// <summary>Starts the server stand-in and points the app's Server tab at it.</summary>
         protected void ConnectToServer()
         {

@@ -48,9 +48,7 @@ namespace CyreRo.Tests
         [Fact]
         public void DeniedCameraKeepsTheScannerClosedUntilAllowed()
         {
-            Start();
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.Camera(false);
             Phone.TapTab("Scan");
             Assert.StartsWith("QuickLinksView", Screen);
@@ -75,9 +73,7 @@ namespace CyreRo.Tests
 
         private void StartDemoScanner()
         {
-            Start();
-            Phone.TapTab("Demo");
-            Phone.Tap("ButtonLogin");
+            StartDemo();
             Phone.TapTab("Scan");
             Assert.Contains("ZXingScannerView scanning on, torch off", Screen);
         }
