@@ -51,8 +51,16 @@ namespace CyreRo
         {
             string regionCode = DependencyService.Get<IDeviceLocaleService>().GetLocalRegion();
             var cultureInfo = System.Globalization.CultureInfo.CurrentCulture;
-            // RegionInfo throws for an unknown region code.
-            var regionInfo = new System.Globalization.RegionInfo(regionCode);
+            // RegionInfo throws for an empty or unknown region code; the current culture then
+            // stays.
+            System.Globalization.RegionInfo regionInfo = null;
+            try
+            {
+                regionInfo = new System.Globalization.RegionInfo(regionCode);
+            }
+            catch (System.ArgumentException)
+            {
+            }
             if (regionInfo != null)
             {
                 string regionName = regionInfo.EnglishName;

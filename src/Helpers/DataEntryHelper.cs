@@ -42,14 +42,16 @@ namespace CyreRo.Helpers
         public static double CalculateCounterConsumptionValue(double previousValue, double currentValue, CounterInfo counterInfo)
         {
             // With a null counterInfo all three stay 0, so the constant of 0 makes the result 0.
+            // A counter without a range counts from 0, and one without a constant has a factor
+            // of 1, as in CalculateConsumption.
             var rangeStart = 0.0d;
             var rangeEnd = 0.0d;
             var constant = 0.0d;
             if (counterInfo != null)
             {
-                rangeStart = counterInfo.RangeStart ?? counterInfo.RangeStart.Value;
-                rangeEnd = counterInfo.RangeEnd ?? counterInfo.RangeEnd.Value;
-                constant = counterInfo.Constant ?? counterInfo.Constant.Value;
+                rangeStart = counterInfo.RangeStart ?? 0.0d;
+                rangeEnd = counterInfo.RangeEnd ?? 0.0d;
+                constant = counterInfo.Constant ?? 1.0d;
             }
             // Rollover case: the meter ran from previousValue up to rangeEnd, wrapped to
             // rangeStart, then climbed to currentValue. For example, range 0 to 9999, previous
@@ -99,7 +101,7 @@ namespace CyreRo.Helpers
                     // (y2 - rangeStart). For example, range 0 to 1000, y1 = 990 and y2 = 20 over
                     // 10 days give 1005 at day 5. The result is not wrapped, so it can exceed
                     // rangeEnd.
-                    y3 = y1 + ((y2 + rangeEnd - (y1 - rangeStart)) / (tSpanX21.TotalDays) * tSpanX31.TotalDays);
+                    y3 = y1 + ((y2 + rangeEnd - y1 - rangeStart) / (tSpanX21.TotalDays) * tSpanX31.TotalDays);
                 }
             }
             y3 = Math.Round(y3, 3);
@@ -533,8 +535,8 @@ namespace CyreRo.Helpers
         public static double GetPrevCounterValue(DatapointInfo datapointInfo, DateTime currentAcquisitionDate, out bool isInstallValue)
         {
             // Takes the newest entry reading at or after install time and strictly before the
-            // acquisition. If there is none, it uses the install value and sets isInstallValue.
-            // With no counter at all, it returns 0 and false.
+            // acquisition. If there is none, it uses the install value (0 when unset) and sets
+            // isInstallValue. With no counter at all, it returns 0 and false.
             var counter = 0.0d;
             isInstallValue = false;
             var countValues = datapointInfo.EntryCountValues;
@@ -549,7 +551,7 @@ namespace CyreRo.Helpers
             {
                 if (counterInfo != null)
                 {
-                    counter = counterInfo.InstallValue ?? counterInfo.InstallValue.Value;
+                    counter = counterInfo.InstallValue ?? 0.0d;
                     isInstallValue = true;
                 }
             }

@@ -32,7 +32,9 @@ namespace CyreRo.Services
             {
                 int commaIndex = ipOnly.IndexOf(",");
                 ipOnly = (commaIndex >= 0 ? ipOnly.Substring(3, commaIndex - 3) : ipOnly.Substring(3)).ToLower();
-                if (sslErrors != SslPolicyErrors.None)
+                // Only a name mismatch on an otherwise valid chain is resolved here: the common name
+                // may be the server's address while the app uses its host name, or the reverse.
+                if (sslErrors == SslPolicyErrors.RemoteCertificateNameMismatch)
                 {
                     //Check if the url is pure domain name or IP  
                     string Url = requestMessage.RequestUri.Host.ToLower();

@@ -305,8 +305,8 @@ namespace CyreRo.Services
             if (tableInfo == null || tableInfo.Count == 0)
             {
                 // The whole build runs in one transaction: dropping, creating and seeding either
-                // all land or none do. The returned task is not awaited, so the constructor can
-                // return before the tables and demo rows exist.
+                // all land or none do. It is waited for, so the tables and demo rows exist before
+                // the constructor returns, and a failure reaches its caller.
                 _database.RunInTransactionAsync(con =>
                 {
                     DeleteExistingTables(con);
@@ -360,7 +360,7 @@ namespace CyreRo.Services
                     con.Execute(tableUserDetail);
 
                     CreateDemoRecords(con);
-                });
+                }).Wait();
                 return;
             }
             // This path is taken only when QuickLink already exists. Upgrades run here instead of
@@ -381,8 +381,8 @@ namespace CyreRo.Services
         private void AddNewColumn(string tableName, string columnName, string dataType)
         {
             // The check and the ALTER run in one transaction, so the column is added at most once.
-            // Running this again on an upgraded database does nothing. The task is not awaited, so
-            // a query that runs right after startup can reach QuickLink before OrderNo exists.
+            // Running this again on an upgraded database does nothing. It is waited for, so no
+            // query reaches QuickLink before OrderNo exists, and a failure reaches the caller.
             _database.RunInTransactionAsync(con =>
             {
                 var isColumnExisting = con.GetTableInfo(tableName).Any(x => x.Name.Equals(columnName));
@@ -394,7 +394,7 @@ namespace CyreRo.Services
                     con.Execute(tableQuickLinkAlter);
                 }
                 return;
-            });
+            }).Wait();
         }
 
         private void DeleteExistingTables(SQLiteConnection con)

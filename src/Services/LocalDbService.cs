@@ -111,8 +111,8 @@ namespace CyreRo.Services
                 // before this method returns.
                 item.MatrixDetails = GetMatrixInfoAsync(item.Id).Result;
                 // The link shows as unsynced when any of its datapoints has an unsynced entry
-                // count reading.
-                item.IsSynced = item.MatrixDetails.IsSynced;
+                // count reading; a link stored without a matrix has none.
+                item.IsSynced = item.MatrixDetails?.IsSynced ?? true;
             }
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Completed:{quicklinks}");
             return quicklinks;
@@ -126,7 +126,8 @@ namespace CyreRo.Services
         {
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Started");
             // Saves and deletes run inside one SQLite-net transaction, so an exception thrown by a
-            // failed write rolls back the whole refresh.
+            // failed write rolls back the whole refresh; it is waited for, so that exception
+            // reaches the caller.
             _dBService.CreateDatabaseConnection().RunInTransactionAsync((con) =>
             {
                 _loggerService.Log(LogLevel.Information, "Transaction Started " + DateTime.Now.ToString());
@@ -170,7 +171,7 @@ namespace CyreRo.Services
                 // list, so anything saved above is kept and only stale records are removed.
                 DeleteQuickLinks(quickLinks);
                 _loggerService.Log(LogLevel.Information, "Transaction Ended " + DateTime.Now.ToString());
-            });
+            }).Wait();
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Completed");
         }
 
@@ -184,7 +185,7 @@ namespace CyreRo.Services
                 SaveMatrixDetails(matrixInfo);
                 _loggerService.Log(LogLevel.Debug, $"Saving MatrixDetails Completed:{matrixInfo.QuickLinkId}");
                 _loggerService.Log(LogLevel.Information, "Transaction Ended " + DateTime.Now.ToString());
-            });
+            }).Wait();
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Completed");
         }
 
@@ -586,7 +587,9 @@ namespace CyreRo.Services
                         throw new Exception("Delete QuickLink Failed");
                     }
                 }
-                else
+                // A link that came without matrix details keeps its stored datapoints, as the
+                // save above kept its stored matrix.
+                else if (quickLinkLatest.MatrixDetails != null)
                 {
                     var quickLinkDatapoints = _dBService.GetDataListAsync<QuickLinkDatapointInfo>(quickLink.Id).Result.Cast<QuickLinkDatapointInfo>().ToList();
                     for (int j = 0;j < quickLinkDatapoints.Count; j++)
@@ -624,6 +627,11 @@ namespace CyreRo.Services
             // Loads the full matrix so every datapoint with its readings is available for deletion
             // before the matrix row goes.
             var matrixInfo = GetMatrixInfoAsync(quickLinkId).Result;
+            // A link stored without a matrix has nothing more to delete.
+            if (matrixInfo == null)
+            {
+                return;
+            }
             var datapoints = matrixInfo.Data;
 
             for (int i = 0; i < datapoints.Count; i++)
@@ -769,8 +777,8 @@ namespace CyreRo.Services
             var values = ((_dBService.GetDataListAsync<DatapointValue>(datapointLatest.ID).Result).Cast<DatapointValue>()).ToList();
             if (values != null && values.Any())
             {
-                //Mark Dps as synced
-                values = values.Where(x => x.IsSynced = true).ToList();
+                // Only synced readings are reconciled; readings not yet sent are kept.
+                values = values.Where(x => x.IsSynced == true).ToList();
 
                 DeleteDataValues(datapointLatest.CountValues, values.Where(x => x.Type == DatapointValueType.CountValues).ToList());
 

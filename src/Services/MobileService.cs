@@ -68,9 +68,9 @@ namespace CyreRo.Services
                     {
                         _loggerService.Log(LogLevel.Information, $"{MethodBase.GetCurrentMethod()} Saving UserDetail Started");
 
-                        // Not awaited, so the login result is returned before the credentials are
-                        // stored and any failure in that save is never seen here.
-                        Task.Run(() => _localDbService.SaveUserDetail(loginModel)).ConfigureAwait(false);
+                        // Awaited, so the credentials are stored before the login result is returned
+                        // and a failure in that save ends in the catch below.
+                        await Task.Run(() => _localDbService.SaveUserDetail(loginModel)).ConfigureAwait(false);
                         _loggerService.Log(LogLevel.Information, $"{MethodBase.GetCurrentMethod()} Saving UserDetail Completed");
                     }
                     else if (loginResponse.Code == ServiceResponseCode.InvalidServiceResponse)
@@ -164,9 +164,9 @@ namespace CyreRo.Services
                     _loggerService.Log(LogLevel.Information, $"QuickLinks returned from service {quickLinks}");
                     if (quickLinks != null)
                     {
-                        // Not awaited; the freshly fetched list is returned whether or not the
-                        // local save succeeds.
-                        Task.Run(() => _localDbService.SaveQuickLinks(quickLinks)).ConfigureAwait(false);
+                        // Awaited, so the list is stored before it is returned and a failed save
+                        // ends in the catch below.
+                        await Task.Run(() => _localDbService.SaveQuickLinks(quickLinks)).ConfigureAwait(false);
                         _loggerService.Log(LogLevel.Information, $"QuickLinks saved to local DB");
                     }
                     else

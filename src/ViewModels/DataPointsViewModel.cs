@@ -376,7 +376,7 @@ namespace CyreRo.ViewModels
             }
             else
             {
-                DataPointInfoList = _dataPointInfoListSource.Where(p => p.Name.ToLower().Contains(searchText.ToLower())).ToList();
+                DataPointInfoList = _dataPointInfoListSource?.Where(p => p.Name.ToLower().Contains(searchText.ToLower())).ToList();
             }
         }
 
@@ -416,7 +416,7 @@ namespace CyreRo.ViewModels
                         SelectedQuickLink.MatrixInfo = data;
                         App.GetFreshData = false;
                     }
-                    if (isDemomode == "1")
+                    if (isDemomode == "1" && data != null)
                     {
                         App.DemoData.Add(data.QuickLinkId, data);
                     }
@@ -956,12 +956,12 @@ namespace CyreRo.ViewModels
             if (RotateDateColumnArrow == 0)
             {
                 RotateDateColumnArrow = 180;
-                DateViewData = DateViewData.OrderByDescending(p => p.TimeStamp).ToList();
+                DateViewData = DateViewData?.OrderByDescending(p => p.TimeStamp).ToList();
             }
             else
             {
                 RotateDateColumnArrow = 0;
-                DateViewData = DateViewData.OrderBy(p => p.TimeStamp).ToList();
+                DateViewData = DateViewData?.OrderBy(p => p.TimeStamp).ToList();
             }
         }
 

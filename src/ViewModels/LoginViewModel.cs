@@ -32,6 +32,7 @@ namespace CyreRo.ViewModels
         private string _checkboxImage = CheckboxUnChecked;
         private bool _showError;
         private bool _isLoginInProgress;
+        private int _loginAttempt;
         private string _errorMessage;
         private string _buttonText;
         private string _username;
@@ -302,12 +303,13 @@ namespace CyreRo.ViewModels
                     // Must be set before the await so the button turns into Cancel while the
                     // request runs.
                     IsLoginInProgress = true;
+                    var loginAttempt = ++_loginAttempt;
                     PrepareAPIData();
                     IsBusy = true;
                     var loginResult = await mobileService.LoginAsync(LoginDetails);
-                    // False here means the user cancelled during the await; the result is then
-                    // dropped and any page change is skipped.
-                    if (IsLoginInProgress)
+                    // False here, or a later attempt, means the user cancelled during the await;
+                    // the result is then dropped and any page change is skipped.
+                    if (IsLoginInProgress && loginAttempt == _loginAttempt)
                     {
                         IsBusy = false;
                         if (loginResult.Code == Services.ServiceResponseCode.Success)

@@ -195,8 +195,8 @@ namespace CyreRo.ViewModels
         {
             Console.WriteLine("OnUpdateSyncStatus Started");
 
-            QuickLinks.ForEach(x => x.IsSynced = true);
-            QuickLinks.ForEach(x => x.MatrixInfo?.Data?.ForEach(y => y.IsSynced = true));
+            QuickLinks?.ForEach(x => x.IsSynced = true);
+            QuickLinks?.ForEach(x => x.MatrixInfo?.Data?.ForEach(y => y.IsSynced = true));
 
             App.IsDataSynced = true;
             IsDataSyncPending = false;

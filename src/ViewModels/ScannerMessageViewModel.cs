@@ -72,10 +72,10 @@ namespace CyreRo.ViewModels
                       {
                           await NavigationService.NavigateToAsync<DataPointEntryViewModel>(popupModel);
                       }
-
-                      // This also runs after a successful navigation, so the no-result text is set
-                      // whatever the outcome.
-                      Message = AppResources.Instance["ScanNoResultMsg"];
+                      else
+                      {
+                          Message = AppResources.Instance["ScanNoResultMsg"];
+                      }
                       IsBusy = false;
                   }));
             }

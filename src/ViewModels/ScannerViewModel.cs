@@ -140,6 +140,10 @@ namespace CyreRo.ViewModels
             // updated on the main thread.
             Device.BeginInvokeOnMainThread(async () =>
             {
+                // Frames reported before this runs were queued too; only the first one is taken.
+                if (!IsScanning)
+                    return;
+
                 IsAnalyzing = false;
                 IsScanning = false;
 

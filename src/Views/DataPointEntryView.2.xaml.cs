@@ -27,9 +27,9 @@ namespace CyreRo.Views
 
         void OnExpanCollapseTapped(object sender, EventArgs e)
         {
-            // The cast yields null if Children[0] is not a Layout, and the next line would then
+            // The cast yields null if Children[1] is not a Layout, and the next line would then
             // throw.
-            Layout layout = ChartUI.Children[0] as Layout;
+            Layout layout = ChartUI.Children[1] as Layout;
 
             // The two flips stay in step only while both views start in opposite states; setting
             // either one elsewhere breaks the alternation.

@@ -99,8 +99,8 @@ namespace CyreRo.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 WidthRequest = 500
             };
-            // This layout becomes ChartUI.Children[0] only because ChartUI was built holding
-            // ExpandChart, which is then Children[1]; the toggle handler relies on this index.
+            // This layout becomes ChartUI.Children[1], after ExpandChart, which ChartUI was built
+            // holding; the toggle handler relies on this index.
             ChartUI.Children.Add(layout);
 
             // Tapping either the placeholder chart or the rotated panel runs the same toggle, so

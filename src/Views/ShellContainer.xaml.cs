@@ -50,7 +50,7 @@ namespace CyreRo.Views
 
 
             if (args?.Target?.Location?.OriginalString?.ToLower().Contains("language") == true || 
-                args?.Target?.Location?.OriginalString?.ToLower().Contains("DE/EN") == true)
+                args?.Target?.Location?.OriginalString?.ToLower().Contains("de/en") == true)
             {
                 // This flips between the two cultures. Any culture other than en-US becomes en-US.
                 App.Language = App.Language.Name == "en-US" ? new CultureInfo("de-DE") : new CultureInfo("en-US");

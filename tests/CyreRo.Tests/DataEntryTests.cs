@@ -133,6 +133,34 @@ namespace CyreRo.Tests
         }
 
         [Fact]
+        public void UnsetCounterSettingsTakeDefaultsAndARolloverCountsFromTheRangeStart()
+        {
+            StartDemo();
+            var meter = App.DemoData.Values.Cast<MatrixInfo>().SelectMany(m => m.Data).Single(d => d.Name == "e_Electricity_Hall_01");
+            meter.Counter.InstallValue = meter.Counter.RangeStart = meter.Counter.Constant = null;
+            Phone.Tap("#0");
+            Phone.Tap("DatapointView");
+            Phone.Tap("#0");
+
+            // No earlier reading and no install value: from 0, with a factor of 1.
+            Phone.Date("dtPicker", DateTime.Today.AddDays(-40).ToString("yyyy-MM-dd"));
+            Phone.Type("entryCounter", "9999990");
+            Assert.Contains("lblConsumptionValue Label \"9,999,990\"", Screen);
+            Phone.Tap("btnSave");
+            // A rollover with no range start runs on from 0: 9999999 - 9999990 + 5.
+            Phone.Date("dtPicker", DateTime.Today.ToString("yyyy-MM-dd"));
+            Phone.Type("entryCounter", "5");
+            Assert.Contains("lblConsumptionValue Label \"14\"", Screen);
+            Assert.Empty(Phone.Crashes);
+
+            // Range 100 - 1000, 990 to 120 in ten days: 10 up to the end, 20 on from the start, so
+            // 1005 on day five.
+            var day = new DateTime(2024, 1, 1);
+            DataEntryHelper.CalculateInterpolationValue(day.AddDays(10), day.AddDays(5), day, 120, 990, new CounterInfo { RangeStart = 100, RangeEnd = 1000 }, out double onDayFive);
+            Assert.Equal(1005, onDayFive);
+        }
+
+        [Fact]
         public void AReadingBeforeTheInstallDateIsRefusedAndNotSaved()
         {
             StartDemo();

@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
+using CyreRo.ServiceModels;
 using Xunit;
 
 namespace CyreRo.Tests
@@ -115,6 +117,22 @@ namespace CyreRo.Tests
             Phone.Tap("DatapointView");
             Phone.Tap("BackButton");
             Assert.StartsWith("QuickLinksView", Screen);
+            Assert.Empty(Phone.Crashes);
+        }
+
+        [Fact]
+        public void ASiteWithoutMetersShowsItsTextAndStillSortsAndSearches()
+        {
+            StartDemo();
+            App.DemoData.Values.Cast<MatrixInfo>().First().Data.Clear();
+            Phone.Tap("#0");
+            Assert.Contains("NoDatapointsErrorMessage Label \"", Screen);
+
+            Phone.Tap("ClockDateView");
+            Phone.Tap("DateLbl");
+            Phone.Swipe("ColumnBar", "down");
+            Phone.Type("EntrySearch", "GAS");
+            Assert.Contains("NoDatapointsErrorMessage Label \"", Screen);
             Assert.Empty(Phone.Crashes);
         }
 

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using CyreRo.ServiceModels;
+using CyreRo.Services;
+using CyreRo.ViewModels;
 using SQLite;
 using Xunit;
 
@@ -125,6 +128,26 @@ namespace CyreRo.Tests
             Assert.Equal(new long[] { 1, 2, 3 }, Db("select Id from QuickLink where IsDemo = 1 order by Id"));
         }
 
+        [Fact]
+        public void LinksSavedWithoutMatrixDetailsKeepTheirMetersLoadAndAreRemovedAgain()
+        {
+            Start();
+            ConnectToServer();
+            Login();
+            var localDb = ViewModelLocator.Resolve<ILocalDbService>();
+            var links = localDb.GetQuickLinksAsync(false).Result;
+            var relations = Db("select count(*) from QuickLinkDatapointInfo").Single();
+
+            // The same links without their matrix details, and a new one without any.
+            localDb.SaveQuickLinks(links.Select(l => new QuickLink { Id = l.Id, Name = l.Name, OrderNo = l.OrderNo })
+                .Append(new QuickLink { Id = 2009, Name = "New site", OrderNo = 4 }).ToList());
+            Assert.Equal(new long[] { 2001, 2002, 2003, 2009 }, localDb.GetQuickLinksAsync(false).Result.Select(l => l.Id));
+            Assert.Equal(relations, Db("select count(*) from QuickLinkDatapointInfo").Single());
+
+            localDb.SaveQuickLinks(links);
+            Assert.Equal(new long[] { 2001, 2002, 2003 }, Db(StoredLinks));
+        }
+
         private static List<long> Db(string sql)
         {
             var path = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "EnMProMobileDB.db3");
@@ -135,8 +158,7 @@ namespace CyreRo.Tests
         }
 
         /// <summary>
-        /// The app stores the links in the background after showing them: waits until the query
-        /// gives what is looked for (at most ten seconds).
+        /// Waits until the query gives what is looked for (at most ten seconds).
         /// </summary>
         private static List<long> WaitForDb(string sql, Func<List<long>, bool> done)
         {

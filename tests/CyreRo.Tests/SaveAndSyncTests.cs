@@ -144,6 +144,11 @@ namespace CyreRo.Tests
             Assert.Equal(4, NotSynced().Length);
 
             Store.Unavailable = false;
+            // The refresh that follows an online login keeps the reading still pending.
+            var links = ViewModelLocator.Resolve<IEnMPROWebService>().GetQuickLinksAsync().Result;
+            ViewModelLocator.Resolve<ILocalDbService>().SaveQuickLinks(links);
+            Assert.Equal(4, NotSynced().Length);
+
             Phone.Back();
             Phone.Tap("#1");
             SaveReading("100");

@@ -1,3 +1,4 @@
+using CyreRo.ViewModels;
 using Xunit;
 
 namespace CyreRo.Tests
@@ -35,6 +36,21 @@ namespace CyreRo.Tests
             Assert.Contains("ZXingScannerView scanning on", Screen);
             Phone.Scan("ELECTRICITY-HALL-02");
             Assert.Contains("TitleView Label \"e_Electricity_Hall_02\"", Screen);
+        }
+
+        [Fact]
+        public void FramesReportedTogetherOpenTheMeterOnce()
+        {
+            StartDemoScanner();
+            var scanner = (ScannerViewModel)Phone.Page.BindingContext;
+            var frame = new ZXing.Result("ELECTRICITY-HALL-01", null, null, ZXing.BarcodeFormat.CODE_128);
+            scanner.ScanResultCommand.Execute(frame);
+            scanner.ScanResultCommand.Execute(frame);
+            Phone.Settle();
+            Assert.StartsWith("DataPointEntryView", Screen);
+
+            Phone.Back();
+            Assert.StartsWith("ScannerView", Screen);
         }
 
         [Fact]

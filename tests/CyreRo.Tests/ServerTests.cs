@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace CyreRo.Tests
@@ -45,6 +48,27 @@ namespace CyreRo.Tests
             Phone.Tap("Server");
             Assert.Contains($"PortAutoId Entry \"{port}\"", Screen);
             Assert.Contains("ConnectionStatus Label \"Connected\"", Screen);
+        }
+
+        [Fact]
+        public void HttpsServerWithASelfSignedCertificateReadsNotConnected()
+        {
+            Start();
+            // Its common name is the address the app asks for, but no authority signed it.
+            var certificate = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "server.pfx");
+            using (var key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                File.WriteAllBytes(certificate, request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx));
+            }
+            Server = MobileApiServer.Program.Build(new[] { "--urls", "https://127.0.0.1:0", "--Kestrel:Certificates:Default:Path", certificate });
+            Server.StartAsync().GetAwaiter().GetResult();
+
+            Phone.Tap("Server");
+            Phone.Toggle("IsHttps");
+            Phone.Type("ServerIPAddressAutoId", "127.0.0.1");
+            Phone.Type("PortAutoId", new Uri(Server.Urls.First()).Port.ToString());
+            Assert.Contains("ConnectionStatus Label \"Not connected\"", Screen);
         }
 
         /// <summary>A loopback port (five digits) where nothing listens.</summary>

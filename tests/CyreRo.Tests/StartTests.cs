@@ -1,4 +1,7 @@
+using System;
 using System.Globalization;
+using CyreRo.ServiceModels;
+using CyreRo.Services;
 using Xunit;
 
 namespace CyreRo.Tests
@@ -24,6 +27,20 @@ namespace CyreRo.Tests
             Assert.Equal("de", CultureInfo.CurrentCulture.TwoLetterISOLanguageName);
             Assert.Equal("1,5", 1.5.ToString());
             Assert.Contains("ButtonLogin Button \"Login\"", Screen);
+        }
+
+        [Fact]
+        public void AFirstStartsDatabaseHoldsTheDemoSitesAtOnce()
+        {
+            var database = new DBService(new LoggerService<Type>());
+            Assert.Equal(3, database.GetDataAsync<QuickLink>(true).Result.Count);
+        }
+
+        [Fact]
+        public void APhoneWithNoRegionSetStillStarts()
+        {
+            Start("");
+            Assert.StartsWith("LoginView", Screen);
         }
     }
 }
