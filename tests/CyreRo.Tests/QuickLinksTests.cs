@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using CyreRo.ServiceModels;
 using CyreRo.Services;
 using CyreRo.ViewModels;
@@ -35,7 +34,7 @@ namespace CyreRo.Tests
             Assert.Equal(3, Count(screen, "SyncStatusImg Image sync_white"));
 
             var links = Store.Data.QuickLinks.Where(l => l.Type == 162).ToList();
-            Assert.Equal(links.Select(l => l.Id), WaitForDb(StoredLinks, ids => ids.Count == links.Count));
+            Assert.Equal(links.Select(l => l.Id), Db(StoredLinks));
             foreach (var link in links)
             {
                 Assert.Equal(new long[] { link.Id }, Db($"select QuickLinkId from MatrixInfo where QuickLinkId = {link.Id}"));
@@ -54,7 +53,6 @@ namespace CyreRo.Tests
             Start();
             ConnectToServer();
             Login();
-            WaitForDb(StoredLinks, ids => ids.Count == 3);
 
             Store.Data.QuickLinks.RemoveAll(l => l.Name == "Warehouse");
             Phone.TapTab("About");
@@ -102,7 +100,6 @@ namespace CyreRo.Tests
             Start();
             ConnectToServer();
             Login();
-            WaitForDb(StoredLinks, ids => ids.Count == 3);
             Phone.TapTab("Logout");
 
             Store.Data.QuickLinks.RemoveAll(l => l.Name == "Office building");
@@ -116,7 +113,7 @@ namespace CyreRo.Tests
             Assert.Contains("QuickLinkLbl Label \"Warehouse\"", screen);
             Assert.DoesNotContain("Office building", screen);
 
-            Assert.Equal(new long[] { 2001, 2003 }, WaitForDb(StoredLinks, ids => ids.Count == 2));
+            Assert.Equal(new long[] { 2001, 2003 }, Db(StoredLinks));
             Assert.Equal(new long[] { 3005, 3006 }, Db("select DataPointId from QuickLinkDatapointInfo where QuickLinkId = 2003 order by DataPointId"));
             // Office building's meters (3003, 3004) and the meter taken off Warehouse (3007) go
             // with their counters and readings; the demo links stay.
@@ -155,20 +152,6 @@ namespace CyreRo.Tests
             {
                 return db.QueryScalars<long>(sql);
             }
-        }
-
-        /// <summary>
-        /// Waits until the query gives what is looked for (at most ten seconds).
-        /// </summary>
-        private static List<long> WaitForDb(string sql, Func<List<long>, bool> done)
-        {
-            var result = Db(sql);
-            for (var i = 0; i < 100 && !done(result); i++)
-            {
-                Thread.Sleep(100);
-                result = Db(sql);
-            }
-            return result;
         }
 
         /// <summary>The sync icon shown on the quick link with that name.</summary>
