@@ -1,8 +1,8 @@
+using CyreRo.Helpers;
+using CyreRo.Languages;
 using CyreRo.Models;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using AppResources = CyreRo.Languages.LocalizationResourceManager;
-using ScannerHelpers = CyreRo.Helpers.ScannerHelper;
 
 namespace CyreRo.ViewModels
 {
@@ -12,7 +12,7 @@ namespace CyreRo.ViewModels
     /// </summary>
     public class ScannerMessageViewModel : ViewModelBase
     {
-        private bool isInitialised;
+        private bool isFirstAppearance;
 
         private bool _isVisible;
 
@@ -52,15 +52,15 @@ namespace CyreRo.ViewModels
         {
             base.OnAppearing();
             IsDataSyncPending = false;
-            // isInitialised is true only on the first appearance after construction, and it is
-            // cleared at the end of this method, so every later appearance goes back to the live
-            // scanner.
-            if (!isInitialised)
+            // isFirstAppearance is true only on the first appearance after construction, which
+            // opens the live scanner; it is cleared at the end of this method, so every later
+            // appearance, on the return from the scanner, searches the scanned result.
+            if (!isFirstAppearance)
             {
                 _ = Task.Run(() => Device.BeginInvokeOnMainThread(() =>
                   {
-                      Title = AppResources.Instance["ScanTitle"];
-                      Message = AppResources.Instance["ScanSearchingMsg"];
+                      Title = LocalizationResourceManager.Instance["ScanTitle"];
+                      Message = LocalizationResourceManager.Instance["ScanSearchingMsg"];
                       IsBusy = true;
                   }));
 
@@ -68,13 +68,13 @@ namespace CyreRo.ViewModels
                 // searching message show first.
                 _ = Task.Delay(500).ContinueWith(t2 => Device.BeginInvokeOnMainThread(async () =>
                   {
-                      if (ScannerHelpers.SearchAndPopulateDataForNavigation(MobileService, PreferenceService, out var popupModel))
+                      if (ScannerHelper.SearchAndPopulateDataForNavigation(MobileService, PreferenceService, out var navigationData))
                       {
-                          await NavigationService.NavigateToAsync<DataPointEntryViewModel>(popupModel);
+                          await NavigationService.NavigateToAsync<DataPointEntryViewModel>(navigationData);
                       }
                       else
                       {
-                          Message = AppResources.Instance["ScanNoResultMsg"];
+                          Message = LocalizationResourceManager.Instance["ScanNoResultMsg"];
                       }
                       IsBusy = false;
                   }));
@@ -85,12 +85,12 @@ namespace CyreRo.ViewModels
                 await NavigationService.NavigateToAsync<ScannerViewModel>();
             }
 
-            isInitialised = false;
+            isFirstAppearance = false;
         }
 
         public ScannerMessageViewModel()
         {
-            isInitialised = true;
+            isFirstAppearance = true;
             IsBackButtonVisible = true;
         }
     }

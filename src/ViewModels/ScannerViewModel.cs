@@ -1,11 +1,10 @@
 using CyreRo.Helpers;
+using CyreRo.Languages;
 using CyreRo.Models;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
 using ZXing;
-using AppResources = CyreRo.Languages.LocalizationResourceManager;
-using ScannerHelpers = CyreRo.Helpers.ScannerHelper;
 
 namespace CyreRo.ViewModels
 {
@@ -120,7 +119,7 @@ namespace CyreRo.ViewModels
             IsFlashLightOn = false;
             IsBackButtonVisible = true;
 
-            Title = Languages.AppResources.ScanTitle;
+            Title = AppResources.ScanTitle;
 
             TorchImage = IsFlashLightOn ? "torch_on" : "torch_off";
             ScanResultCommand = new Command<Result>(OnScanResult);
@@ -149,19 +148,19 @@ namespace CyreRo.ViewModels
 
                 // The shared ScannedResult is what SearchAndPopulateDataForNavigation reads, so it
                 // has to be set before the search call.
-                ScannerHelpers.ScannedResult = result.Text;
+                ScannerHelper.ScannedResult = result.Text;
 
-                Message = AppResources.Instance["ScanSearchingMsg"];
+                Message = LocalizationResourceManager.Instance["ScanSearchingMsg"];
                 DisplaySearchingView = true;
                 IsBusy = true;
 
-                if (ScannerHelpers.SearchAndPopulateDataForNavigation(MobileService, PreferenceService, out var popupModel))
+                if (ScannerHelper.SearchAndPopulateDataForNavigation(MobileService, PreferenceService, out var navigationData))
                 {
-                    await NavigationService.NavigateToAsync<DataPointEntryViewModel>(popupModel);
+                    await NavigationService.NavigateToAsync<DataPointEntryViewModel>(navigationData);
                 }
                 else
                 {
-                    Message = AppResources.Instance["ScanNoResultMsg"];
+                    Message = LocalizationResourceManager.Instance["ScanNoResultMsg"];
                     // The searching view stays visible so the no-result message shows; scanning
                     // stays stopped.
                     DisplaySearchingView = true;
