@@ -148,8 +148,7 @@ namespace CyreRo.Helpers
             // epoch.
             startTime = DateTimeConvertor.FromDateTime(dateSelected, true);
             endTime = DateTimeConvertor.FromDateTime(dateSelected.AddDays(1), true);
-            // 1814 -- cycle 1 day
-            if (cycleId == 1814)
+            if (cycleId == (int)Cycle.Cycle_1_day)
             {
                 // Daily periods run noon to noon, so a morning time belongs to the period that
                 // began at noon the day before. For example, 09:00 on the 5th falls in 12:00 on
@@ -167,8 +166,7 @@ namespace CyreRo.Helpers
                     endTime = DateTimeConvertor.FromDateTime(new DateTime(temp.Year, temp.Month, temp.Day, 12, 0, 0), true);
                 }
             }
-            // 1816 -- cycle 1 week
-            else if (cycleId == 1816)
+            else if (cycleId == (int)Cycle.Cycle_1_week)
             {
                 // Weekly periods start Thursday at noon. StartOfWeek returns the same day when
                 // dateSelected is already a Thursday.
@@ -184,8 +182,7 @@ namespace CyreRo.Helpers
                 startTime = DateTimeConvertor.FromDateTime(date, true);
                 endTime = DateTimeConvertor.FromDateTime(date.AddDays(7), true);
             }
-            // 1818 -- cycle 1 month
-            else if (cycleId == 1818)
+            else if (cycleId == (int)Cycle.Cycle_1_month)
             {
                 DateTime date;
                 // Monthly periods run from the 16th to the 16th. For January, the previous month
@@ -398,17 +395,16 @@ namespace CyreRo.Helpers
         public static Cycle GetCycle(long cycleId)
         {
             Cycle cycle = Cycle.Cycle_1_day;
-            // Known ids are 1814, 1816 and 1818 (offsets 0, 2 and 4). Any other id falls back to
-            // daily.
-            switch (cycleId - 1814)
+            // Any other id falls back to daily.
+            switch (cycleId)
             {
-                case 0:
+                case (int)Cycle.Cycle_1_day:
                     cycle = Cycle.Cycle_1_day;
                     break;
-                case 2:
+                case (int)Cycle.Cycle_1_week:
                     cycle = Cycle.Cycle_1_week;
                     break;
-                case 4:
+                case (int)Cycle.Cycle_1_month:
                     cycle = Cycle.Cycle_1_month;
                     break;
             }

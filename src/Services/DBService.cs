@@ -463,7 +463,7 @@ namespace CyreRo.Services
             {
                 ID = dpId,
                 Name = dpName,
-                CycleId = 1818,
+                CycleId = (int)Cycle.Cycle_1_month,
                 Cycle = "1 month",
                 Country = "Germany",
                 Description = description,
