@@ -37,7 +37,7 @@ namespace CyreRo.Helpers
 
         public string GetServiceUrl(ServiceModels.ServerSettings settings)
         {
-            string protocol = settings.IsHttps ? "https" : "http";
+            string protocol = settings.IsHttps ? ServiceConstant.HttpsService : ServiceConstant.HttpService;
 
             string portNo = settings.ServerPort;
             string serverIP = settings.ServerIP;
@@ -47,7 +47,7 @@ namespace CyreRo.Helpers
                 serverIP += $":{portNo}";
             }
 
-            return $"{protocol}://{serverIP}/EnMPROMobile/API/";
+            return string.Format(ServiceConstant.ServiceUrl, protocol, serverIP);
         }
 
         public string Encrypt(string input)

@@ -33,7 +33,7 @@ namespace CyreRo.Services
                     _loggerService.Log(LogLevel.Information, "Creating new DB connection");
                     // The file lives in the app's local data folder, so it stays between launches.
                     // If it already holds a schema, it is not rebuilt.
-                    var dbFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EnMProMobileDB.db3");
+                    var dbFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DBConstants.DatabaseFilename);
                     _loggerService.Log(LogLevel.Information, "dbFilePath=" + dbFilePath);
                     // DateTime values are stored as ticks, so they match the integer time columns
                     // created below.
@@ -301,7 +301,7 @@ namespace CyreRo.Services
             // The schema counts as missing only when the QuickLink table has no columns. Every
             // other table is then dropped and rebuilt, which removes any readings or users already
             // stored.
-            var tableInfo = _database.GetTableInfoAsync("QuickLink").Result;
+            var tableInfo = _database.GetTableInfoAsync(DBConstants.TableQuickLink).Result;
             if (tableInfo == null || tableInfo.Count == 0)
             {
                 // The whole build runs in one transaction: dropping, creating and seeding either
@@ -375,7 +375,7 @@ namespace CyreRo.Services
 
         private void UpdateTableQuickLink()
         {
-            AddNewColumn("QuickLink", "OrderNo", "integer");
+            AddNewColumn(DBConstants.TableQuickLink, "OrderNo", "integer");
         }
 
         private void AddNewColumn(string tableName, string columnName, string dataType)

@@ -82,7 +82,7 @@ namespace CyreRo.Services
                 this._loggerService.Log(LogLevel.Debug, "serviceUrl " + serviceUrl);
                 // The base URL from the service helper is expected to end with a separator,
                 // because the endpoint name is appended directly with no slash added.
-                serviceUrl = serviceUrl + "Login";
+                serviceUrl = serviceUrl + ServiceConstant.LoginUrl;
 
                 var content = new FormUrlEncodedContent(new[]
                 {
@@ -91,9 +91,9 @@ namespace CyreRo.Services
                         new KeyValuePair<string, string>("language", this._preferenceService.GetLangauge())
                     });
                 this._loggerService.Log(LogLevel.Debug, "Calling webservice " + serviceUrl);
-                // This is the only call here that passes a 30000 timeout; every other call passes
-                // 0 and leaves the meaning to the API client.
-                var response = await this._apiHttpClient.SendAsync(serviceUrl, content, 30000);
+                // This is the only call here that passes ServiceConstant.Timeout; every other call
+                // passes 0 and leaves the meaning to the API client.
+                var response = await this._apiHttpClient.SendAsync(serviceUrl, content, ServiceConstant.Timeout);
                 this._loggerService.Log(LogLevel.Debug, $"Webservice response status: {response.StatusCode}");
 
                 if (!response.IsSuccessStatusCode)
@@ -161,7 +161,7 @@ namespace CyreRo.Services
             {
                 var serviceUrl = this._serviceHelper.GetServiceUrl(this._preferenceService.GetServerSettings());
                 this._loggerService.Log(LogLevel.Debug, "serviceUrl " + serviceUrl);
-                serviceUrl = serviceUrl + "Logout";
+                serviceUrl = serviceUrl + ServiceConstant.LogoutUrl;
 
                 var content = new FormUrlEncodedContent(new[]
                 {
@@ -215,7 +215,7 @@ namespace CyreRo.Services
 
                 var serviceUrl = this._serviceHelper.GetServiceUrl(serverSettings);
                 this._loggerService.Log(LogLevel.Debug, "serviceUrl " + serviceUrl);
-                serviceUrl = serviceUrl + "Login";
+                serviceUrl = serviceUrl + ServiceConstant.LoginUrl;
 
                 // Placeholder credentials are sent only to see whether the Login endpoint answers;
                 // the answer is not checked, so a rejected login still counts as connected.
@@ -274,7 +274,7 @@ namespace CyreRo.Services
                     new KeyValuePair<string, string>("token", this._userToken),
                 });
 
-                var serviceUrl = this._serviceHelper.GetFormattedUrl("Navigation/Quicklinks", this._userToken, true);
+                var serviceUrl = this._serviceHelper.GetFormattedUrl(ServiceConstant.QuickLinksUrl, this._userToken, true);
                 this._loggerService.Log(LogLevel.Debug, "Calling webservice " + serviceUrl);
                 var response = await this._apiHttpClient.GetAsync(serviceUrl);
 
@@ -336,7 +336,7 @@ namespace CyreRo.Services
             try
             {
                 // Data is sent to the Data endpoint, with the token passed through the URL.
-                var serviceUrl = this._serviceHelper.GetFormattedUrl("Data", this._userToken, true);
+                var serviceUrl = this._serviceHelper.GetFormattedUrl(ServiceConstant.AcquisitionDataUrl, this._userToken, true);
                 this._loggerService.Log(LogLevel.Debug, "serviceUrl " + serviceUrl);
 
                 // Timestamps use the default ToString with no format, while the four numeric

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using CyreRo.Helpers;
 using CyreRo.Languages;
 using CyreRo.ServiceModels;
 using System;
@@ -139,7 +140,7 @@ namespace CyreRo.Services
             {
                 // Demo mode reads the demo quick links from the local database and never contacts
                 // the server or syncs.
-                if (Preferences.Get("IsDemomode", "0") == "1")
+                if (Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0") == "1")
                 {
                     _loggerService.Log(LogLevel.Information, $"Getting QuickLinks from localDB for Demomode");
 

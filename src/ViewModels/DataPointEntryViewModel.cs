@@ -766,7 +766,7 @@ namespace CyreRo.ViewModels
             }
 
             var acquisitionData = PrepareAcquisitionData(acquisitionTime);
-            if (Preferences.Get("IsDemomode", "0") == "1")
+            if (Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0") == "1")
             {
                 // This DatapointInfo is the one held in App.DemoData; nothing is sent or stored.
                 AddReadings(acquisitionData, true);

@@ -392,7 +392,7 @@ namespace CyreRo.ViewModels
                 IsBusy = true;
                 Title = SelectedQuickLink.Name;
                 MatrixInfo data = null;
-                var isDemomode = Preferences.Get("IsDemomode", "0");
+                var isDemomode = Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0");
                 if (isDemomode == "1")
                 {
                     if (App.DemoData == null)

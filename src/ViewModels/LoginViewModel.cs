@@ -1,5 +1,6 @@
 #region namespaces
 
+using CyreRo.Helpers;
 using CyreRo.Languages;
 using CyreRo.Models;
 using CyreRo.Services;
@@ -281,7 +282,7 @@ namespace CyreRo.ViewModels
             {
                 // Demo mode is stored as the string "0" or another value; when the key is absent,
                 // "0" means a real sign-in.
-                if(Preferences.Get("IsDemomode", "0") == "0")
+                if(Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0") == "0")
                 {
                     bool isUsernameEmpty = string.IsNullOrEmpty(Username);
                     bool isPasswordEmpty = string.IsNullOrEmpty(Password);
@@ -366,7 +367,7 @@ namespace CyreRo.ViewModels
         private void PopulateUserDetails()
         {
             // In demo mode saved credentials are never loaded, so the fields start empty.
-            if(Preferences.Get("IsDemomode", "0") == "0")
+            if(Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0") == "0")
             {
                 LoginDetails = preferenceService.GetUserDetails();
                 if (LoginDetails == null)

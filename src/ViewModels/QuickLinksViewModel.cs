@@ -133,7 +133,7 @@ namespace CyreRo.ViewModels
 
             // The demo flag is stored as a string; only "1" turns it on, and a missing key counts
             // as "0".
-            bool isDemoMode = Preferences.Get("IsDemomode", "0") == "1" ;
+            bool isDemoMode = Preferences.Get(PreferenceKeyConstant.DemomodeKeyName, "0") == "1" ;
 
             if (isDemoMode && App.DemoData == null)
             {
