@@ -93,7 +93,7 @@ namespace CyreRo.Helpers
                     ValueLabel = "",
                     TextColor = SKColor.Empty,
                     ValueLabelColor = SKColor.Empty,
-                    Color = SKColor.Parse(GetColorFromResource("col_PlaceholderTrend"))
+                    Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.PlaceholderColor))
                 });
                 // A reading lacking either value adds zero-valued entries instead. This keeps the
                 // bar, line and point lists the same length, so their indexes stay aligned.
@@ -105,7 +105,7 @@ namespace CyreRo.Helpers
                         ValueLabel = "",
                         TextColor = SKColor.Empty,
                         ValueLabelColor = SKColor.Empty,
-                        Color = SKColor.Parse(GetColorFromResource("col_CounterTrend"))
+                        Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.CounterColor))
                     });
 
                     lineEntries.Add(new ChartEntry((float)tableDataSource.ConsumptionValue)
@@ -114,7 +114,7 @@ namespace CyreRo.Helpers
                         ValueLabel = "",
                         TextColor = SKColor.Empty,
                         ValueLabelColor = SKColor.Empty,
-                        Color = SKColor.Parse(GetColorFromResource("col_ConsumtionTrend"))
+                        Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.ConsumptionColor))
                     });
 
                     // Point entries exist only while an overlay is shown.
@@ -132,7 +132,7 @@ namespace CyreRo.Helpers
                                 ValueLabel = "",
                                 TextColor = SKColor.Empty,
                                 ValueLabelColor = SKColor.Empty,
-                                Color = SKColor.Parse(GetColorFromResource("col_UpperLimit"))
+                                Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.UpperLimitColor))
                             });
                         }
                         else if (tableDataSource.ConsumptionValue != null && tableDataSource.ConsumptionValue < LowerLimit)
@@ -143,7 +143,7 @@ namespace CyreRo.Helpers
                                 ValueLabel = "",
                                 TextColor = SKColor.Empty,
                                 ValueLabelColor = SKColor.Empty,
-                                Color = SKColor.Parse(GetColorFromResource("col_LowerLimit"))
+                                Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.LowerLimitColor))
                             });
                         }
                         else
@@ -156,7 +156,7 @@ namespace CyreRo.Helpers
                                 ValueLabel = "",
                                 TextColor = SKColor.Empty,
                                 ValueLabelColor = SKColor.Empty,
-                                Color = SKColor.Parse(GetColorFromResource("col_transparent"))
+                                Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.TransparentColor))
                             });
                         }
                     }
@@ -189,7 +189,7 @@ namespace CyreRo.Helpers
                             ValueLabel = "",
                             TextColor = SKColor.Empty,
                             ValueLabelColor = SKColor.Empty,
-                            Color = SKColor.Parse(GetColorFromResource("col_transparent"))
+                            Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.TransparentColor))
                         });
                     }
                 }
@@ -214,7 +214,7 @@ namespace CyreRo.Helpers
                             Label = "",
                             ValueLabel = "",
                             ValueLabelColor = SKColor.Empty,
-                            Color = SKColor.Parse(GetColorFromResource("col_UpperLimit"))
+                            Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.UpperLimitColor))
                         });
                     }
                 }
@@ -228,7 +228,7 @@ namespace CyreRo.Helpers
                             Label = "",
                             ValueLabel = "",
                             ValueLabelColor = SKColor.Empty,
-                            Color = SKColor.Parse(GetColorFromResource("col_LowerLimit"))
+                            Color = SKColor.Parse(GetColorFromResource(ResourceKeyConstant.LowerLimitColor))
                         });
                     }
                 }

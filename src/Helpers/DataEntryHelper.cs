@@ -571,11 +571,11 @@ namespace CyreRo.Helpers
                 return string.Empty;
 
             // Builds "{0:n3}": group separators and three decimals in the current culture.
-            var ev = $"{{0:n{3}}}";
-            var v = string.Format(ev, number);
+            var format = $"{{0:n{Constants.DefaultDecimalPlaces}}}";
+            var formatted = string.Format(format, number);
             // Removes trailing zeros, then a trailing decimal separator. For example, 1234.5 goes
             // to "1,234.500" and then "1,234.5", and 2 goes to "2.000" and then "2".
-            return Regex.Replace(v, $@"[{NumberFormatInfo.CurrentInfo.NumberDecimalSeparator}]?0+$", "");
+            return Regex.Replace(formatted, $@"[{NumberFormatInfo.CurrentInfo.NumberDecimalSeparator}]?0+$", "");
         }
     }
 }

@@ -300,7 +300,7 @@ namespace CyreRo.ViewModels
                 sb.AppendLine(@"</p>");
 
                 sb.AppendLine(@"<p style='font-size:" + appVersionMobileTextSize + ";'>");
-                sb.AppendLine("Copyright &copy; Siemens AG,[" + "2022" + "]" + ", " + "and licensors." + "</br>");
+                sb.AppendLine("Copyright &copy; Siemens AG,[" + CopyRightYear + "]" + ", " + "and licensors." + "</br>");
                 sb.AppendLine("All rights reserved." + "</br>");
                 sb.AppendLine("Portions include Open Source Software." + "</br>");
                 sb.AppendLine("See ReadMe_OSS.txt for details.");

@@ -85,12 +85,12 @@ namespace CyreRo.Views
                     {
                         Orientation = StackOrientation.Horizontal,
                         WidthRequest = ForIdiom(250d, 130d),
-                        Children = { CreateBullet("col_ConsumtionTrend"), consumptionLabel }
+                        Children = { CreateBullet(ResourceKeyConstant.ConsumptionColor), consumptionLabel }
                     },
                     new StackLayout
                     {
                         Orientation = StackOrientation.Horizontal,
-                        Children = { CreateBullet("col_CounterTrend"), counterLabel }
+                        Children = { CreateBullet(ResourceKeyConstant.CounterColor), counterLabel }
                     }
                 }
             };
@@ -110,7 +110,7 @@ namespace CyreRo.Views
             StackLayout lowerLimit = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
-                Children = { CreateBullet("col_LowerLimit"), lowerLimitTitle, lowerLimitValue }
+                Children = { CreateBullet(ResourceKeyConstant.LowerLimitColor), lowerLimitTitle, lowerLimitValue }
             };
             lowerLimit.SetBinding(IsVisibleProperty, "DisplayLowerLimit");
 
@@ -123,7 +123,7 @@ namespace CyreRo.Views
             StackLayout upperLimit = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
-                Children = { CreateBullet("col_UpperLimit"), upperLimitTitle, upperLimitValue }
+                Children = { CreateBullet(ResourceKeyConstant.UpperLimitColor), upperLimitTitle, upperLimitValue }
             };
             upperLimit.SetBinding(IsVisibleProperty, "DisplayUpperLimit");
 
