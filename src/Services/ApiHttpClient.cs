@@ -14,43 +14,43 @@ namespace CyreRo.Services
         HttpClient httpClient;
         public ApiHttpClient()
         {
-            HttpClientHandler _handler = new HttpClientHandler();
+            HttpClientHandler handler = new HttpClientHandler();
 
-            _handler.ServerCertificateCustomValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
+            handler.ServerCertificateCustomValidationCallback += (sender, cert, chain, sslPolicyErrors) =>
             {
                 return ServerCertificateCustomValidation(sender, cert, chain, sslPolicyErrors);
             };
-            httpClient = new HttpClient(_handler);
+            httpClient = new HttpClient(handler);
         }
 
         static bool ServerCertificateCustomValidation(HttpRequestMessage requestMessage, X509Certificate2 certificate, X509Chain chain, SslPolicyErrors sslErrors)
         {
-            var validateCertInformation = certificate.Subject;
-            int commonNameIndex = validateCertInformation.IndexOf("CN=");
-            string ipOnly = commonNameIndex >= 0 ? validateCertInformation.Substring(commonNameIndex) : string.Empty;
-            if (!string.IsNullOrEmpty(ipOnly))
+            var subject = certificate.Subject;
+            int commonNameIndex = subject.IndexOf("CN=");
+            string commonName = commonNameIndex >= 0 ? subject.Substring(commonNameIndex) : string.Empty;
+            if (!string.IsNullOrEmpty(commonName))
             {
-                int commaIndex = ipOnly.IndexOf(",");
-                ipOnly = (commaIndex >= 0 ? ipOnly.Substring(3, commaIndex - 3) : ipOnly.Substring(3)).ToLower();
+                int commaIndex = commonName.IndexOf(",");
+                commonName = (commaIndex >= 0 ? commonName.Substring(3, commaIndex - 3) : commonName.Substring(3)).ToLower();
                 // Only a name mismatch on an otherwise valid chain is resolved here: the common name
                 // may be the server's address while the app uses its host name, or the reverse.
                 if (sslErrors == SslPolicyErrors.RemoteCertificateNameMismatch)
                 {
                     //Check if the url is pure domain name or IP  
-                    string Url = requestMessage.RequestUri.Host.ToLower();
-                    if (ipOnly.Contains("."))
+                    string host = requestMessage.RequestUri.Host.ToLower();
+                    if (commonName.Contains("."))
                     {
-                        foreach (var ipAddress in Dns.GetHostAddresses(Url))
+                        foreach (var ipAddress in Dns.GetHostAddresses(host))
                         {
-                            if (ipOnly == ipAddress.ToString())
+                            if (commonName == ipAddress.ToString())
                             {
                                 return true;
                             }
                         }
                     }
-                    else if (Url.Contains("."))
+                    else if (host.Contains("."))
                     {
-                        foreach (var ipAddress in Dns.GetHostAddresses(ipOnly))
+                        foreach (var ipAddress in Dns.GetHostAddresses(commonName))
                         {
                             if (requestMessage.RequestUri.Host == ipAddress.ToString())
                             {
@@ -58,7 +58,7 @@ namespace CyreRo.Services
                             }
                         }
                     }
-                    else if (Url == ipOnly)
+                    else if (host == commonName)
                     {
                         return true;
                     }

@@ -58,32 +58,32 @@ namespace CyreRo.Services
         /// </summary>
         public Task<List<object>> GetDataAsync<T>(bool isDemoMode = false)
         {
-            List<Object> lOBJList;
+            List<object> rows;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 switch (typeof(T).Name)
                 {
                     case "QuickLink":
-                        lOBJList = _database.Table<QuickLink>().Where(x => x.IsDemo == isDemoMode).ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<QuickLink>().Where(x => x.IsDemo == isDemoMode).ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "MatrixInfo":
-                        lOBJList = _database.Table<MatrixInfo>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<MatrixInfo>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "DatapointInfo":
-                        lOBJList = _database.Table<DatapointInfo>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<DatapointInfo>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "DatapointValue":
-                        lOBJList = _database.Table<DatapointValue>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<DatapointValue>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "CounterInfo":
-                        lOBJList = _database.Table<CounterInfo>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<CounterInfo>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "DatapointPlausibility":
-                        lOBJList = _database.Table<DatapointPlausibility>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<DatapointPlausibility>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "UserDetail":
-                        lOBJList = _database.Table<UserDetail>().ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<UserDetail>().ToListAsync().Result.Cast<object>().ToList();
                         break;
                     default:
                         throw new Exception("GetDataAsync failed: Invalid Table " + typeof(T).Name);
@@ -95,8 +95,8 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lOBJList}"));
-            return Task.FromResult(lOBJList);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {rows}"));
+            return Task.FromResult(rows);
         }
 
         /// <summary>
@@ -106,32 +106,32 @@ namespace CyreRo.Services
         /// </summary>
         public Task<object> GetDataAsync<T>(long id)
         {
-            object lOBJ;
+            object row;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 switch (typeof(T).Name)
                 {
                     case "QuickLink":
-                        lOBJ = _database.Table<QuickLink>().Where(i => i.Id == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<QuickLink>().Where(i => i.Id == id).FirstOrDefaultAsync().Result;
                         break;
                     case "MatrixInfo":
-                        lOBJ = _database.Table<MatrixInfo>().Where(i => i.QuickLinkId == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<MatrixInfo>().Where(i => i.QuickLinkId == id).FirstOrDefaultAsync().Result;
                         break;
                     case "DatapointInfo":
-                        lOBJ = _database.Table<DatapointInfo>().Where(i => i.ID == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<DatapointInfo>().Where(i => i.ID == id).FirstOrDefaultAsync().Result;
                         break;
                     case "DatapointValue":
-                        lOBJ = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
                         break;
                     case "CounterInfo":
-                        lOBJ = _database.Table<CounterInfo>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<CounterInfo>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
                         break;
                     case "DatapointPlausibility":
-                        lOBJ = _database.Table<DatapointPlausibility>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<DatapointPlausibility>().Where(i => i.DatapointId == id).FirstOrDefaultAsync().Result;
                         break;
                     case "UserDetail":
-                        lOBJ = _database.Table<UserDetail>().Where(i => i.Id == id).FirstOrDefaultAsync().Result;
+                        row = _database.Table<UserDetail>().Where(i => i.Id == id).FirstOrDefaultAsync().Result;
                         break;
                     default:
                         throw new Exception("GetDataAsync failed: Invalid Table " + typeof(T).Name);
@@ -144,17 +144,17 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lOBJ}"));
-            return Task.FromResult(lOBJ);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {row}"));
+            return Task.FromResult(row);
         }
 
         public Task<UserDetail> GetUserDetailAsync(string userName)
         {
-            UserDetail lUserDetail;
+            UserDetail userDetail;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
-                lUserDetail = _database.Table<UserDetail>().Where(i => i.UserName == userName).FirstOrDefaultAsync().Result;
+                userDetail = _database.Table<UserDetail>().Where(i => i.UserName == userName).FirstOrDefaultAsync().Result;
             }
             catch (Exception ex)
             {
@@ -162,19 +162,19 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lUserDetail}"));
-            return Task.FromResult(lUserDetail);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {userDetail}"));
+            return Task.FromResult(userDetail);
         }
 
         public Task<UserDetail> GetLastLoggedinUserDetailAsync()
         {
-            UserDetail lUserDetail;
+            UserDetail userDetail;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 // This picks the user with the greatest LastLoggedinTime, or null when the table
                 // is empty.
-                lUserDetail = _database.Table<UserDetail>().OrderByDescending(x => x.LastLoggedinTime).FirstOrDefaultAsync().Result;
+                userDetail = _database.Table<UserDetail>().OrderByDescending(x => x.LastLoggedinTime).FirstOrDefaultAsync().Result;
             }
             catch (Exception ex)
             {
@@ -182,8 +182,8 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lUserDetail}"));
-            return Task.FromResult(lUserDetail);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {userDetail}"));
+            return Task.FromResult(userDetail);
         }
 
         /// <summary>
@@ -192,17 +192,17 @@ namespace CyreRo.Services
         /// </summary>
         public Task<List<object>> GetDataListAsync<T>(long id)
         {
-            List<Object> lOBJList;
+            List<object> rows;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 switch (typeof(T).Name)
                 {
                     case "QuickLinkDatapointInfo":
-                        lOBJList = _database.Table<QuickLinkDatapointInfo>().Where(i => i.QuickLinkId == id).ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<QuickLinkDatapointInfo>().Where(i => i.QuickLinkId == id).ToListAsync().Result.Cast<object>().ToList();
                         break;
                     case "DatapointValue":
-                        lOBJList = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).ToListAsync().Result.Cast<object>().ToList();
+                        rows = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).ToListAsync().Result.Cast<object>().ToList();
                         break;
                     default:
                         throw new Exception("GetDataListAsync failed: Invalid Table " + typeof(T).Name);
@@ -214,20 +214,20 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lOBJList}"));
-            return Task.FromResult(lOBJList);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {rows}"));
+            return Task.FromResult(rows);
         }
 
         public Task<List<DatapointValue>> GetValues(long id, DatapointValueType datapointValueType)
         {
-            List<DatapointValue> lValues;
+            List<DatapointValue> values;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 // SQLite filters by datapoint. The Type filter then runs in memory over the rows
                 // returned.
-                lValues = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).ToListAsync().Result;
-                lValues = lValues.Where(x => x.Type == datapointValueType).ToList();
+                values = _database.Table<DatapointValue>().Where(i => i.DatapointId == id).ToListAsync().Result;
+                values = values.Where(x => x.Type == datapointValueType).ToList();
             }
             catch (Exception ex)
             {
@@ -235,19 +235,19 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lValues}"));
-            return Task.FromResult(lValues);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {values}"));
+            return Task.FromResult(values);
         }
 
         public Task<List<DatapointValue>> GetNotSyncedValues()
         {
-            List<DatapointValue> lValues;
+            List<DatapointValue> values;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
                 // These are the readings not yet sent. Rows whose IsSynced is null do not match
                 // this filter.
-                lValues = _database.Table<DatapointValue>().Where(i => i.IsSynced == false).ToListAsync().Result;
+                values = _database.Table<DatapointValue>().Where(i => i.IsSynced == false).ToListAsync().Result;
             }
             catch (Exception ex)
             {
@@ -255,8 +255,8 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lValues}"));
-            return Task.FromResult(lValues);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {values}"));
+            return Task.FromResult(values);
         }
 
         /// <summary>
@@ -280,11 +280,11 @@ namespace CyreRo.Services
 
         public Task<List<QuickLinkDatapointInfo>> GetQuickLinkDatapointInfoAsync(long dpId)
         {
-            List<QuickLinkDatapointInfo> lValues;
+            List<QuickLinkDatapointInfo> values;
             try
             {
                 _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Started. Database:{_database}"));
-                lValues = _database.Table<QuickLinkDatapointInfo>().Where(i => i.DatapointId == dpId).ToListAsync().Result;
+                values = _database.Table<QuickLinkDatapointInfo>().Where(i => i.DatapointId == dpId).ToListAsync().Result;
             }
             catch (Exception ex)
             {
@@ -292,8 +292,8 @@ namespace CyreRo.Services
                 throw;
             }
 
-            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {lValues}"));
-            return Task.FromResult(lValues);
+            _loggerService.Log(LogLevel.Information, FormattableString.Invariant($"{ MethodBase.GetCurrentMethod()} Completed {values}"));
+            return Task.FromResult(values);
         }
 
         private void CreateDBSchema()
@@ -390,8 +390,8 @@ namespace CyreRo.Services
                 {
                     // The table, column and type names are joined straight into the SQL text, so
                     // they must come from code constants only.
-                    var tableQuickLinkAlter = string.Concat("ALTER TABLE ", tableName, " ADD COLUMN ", columnName, " ", dataType, ";");
-                    con.Execute(tableQuickLinkAlter);
+                    var alterTable = string.Concat("ALTER TABLE ", tableName, " ADD COLUMN ", columnName, " ", dataType, ";");
+                    con.Execute(alterTable);
                 }
                 return;
             }).Wait();

@@ -40,9 +40,9 @@ namespace CyreRo.Services
                     throw new Exception($"Matrix of node {nodeId}: {response.StatusCode}");
                 }
 
-                var soapResponse = response.Content.ReadAsStringAsync().Result;
-                this._loggerService.Log(LogLevel.Debug, "SoapResponse  " + soapResponse);
-                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(soapResponse);
+                var responseBody = response.Content.ReadAsStringAsync().Result;
+                this._loggerService.Log(LogLevel.Debug, "Response body  " + responseBody);
+                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(responseBody);
                 if (serviceResponse == null)
                 {
                     throw new Exception($"Matrix of node {nodeId}: service response is null");

@@ -106,8 +106,8 @@ namespace CyreRo.Services
 
                 // Reading .Result blocks until the body has arrived; it sits inside the try, so a
                 // failed read is reported as the login exception message.
-                var soapResponse = response.Content.ReadAsStringAsync().Result;
-                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(soapResponse);
+                var responseBody = response.Content.ReadAsStringAsync().Result;
+                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(responseBody);
                 if (serviceResponse != null)
                 {
                     this._loggerService.Log(LogLevel.Debug, $"Code:{serviceResponse.Code}");
@@ -235,9 +235,9 @@ namespace CyreRo.Services
                     return isConnected;
                 }
 
-                var soapResponse = response.Content.ReadAsStringAsync().Result;
-                this._loggerService.Log(LogLevel.Debug, "SoapResponse  " + soapResponse);
-                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(soapResponse);
+                var responseBody = response.Content.ReadAsStringAsync().Result;
+                this._loggerService.Log(LogLevel.Debug, "Response body  " + responseBody);
+                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(responseBody);
                 // Connected means a 2xx status plus a body that parses as a service response,
                 // whatever Code it carries.
                 if (serviceResponse != null)
@@ -288,9 +288,9 @@ namespace CyreRo.Services
                     return quickLinks;
                 }
 
-                var soapResponse = response.Content.ReadAsStringAsync().Result;
-                this._loggerService.Log(LogLevel.Debug, "SoapResponse  " + soapResponse);
-                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(soapResponse);
+                var responseBody = response.Content.ReadAsStringAsync().Result;
+                this._loggerService.Log(LogLevel.Debug, "Response body  " + responseBody);
+                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(responseBody);
                 if (serviceResponse != null)
                 {
                     this._loggerService.Log(LogLevel.Debug, $"Code:{serviceResponse.Code}");
@@ -367,9 +367,9 @@ namespace CyreRo.Services
                     return dataResponse;
                 }
 
-                var soapResponse = response.Content.ReadAsStringAsync().Result;
-                this._loggerService.Log(LogLevel.Debug, "SoapResponse  " + soapResponse);
-                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(soapResponse);
+                var responseBody = response.Content.ReadAsStringAsync().Result;
+                this._loggerService.Log(LogLevel.Debug, "Response body  " + responseBody);
+                var serviceResponse = JsonConvert.DeserializeObject<MobileServiceResponse>(responseBody);
                 if (serviceResponse != null)
                 {
                     this._loggerService.Log(LogLevel.Debug, $"Code:{serviceResponse.Code}");

@@ -450,10 +450,10 @@ namespace CyreRo.Services
 
             // Filters again by quickLinkId as well as datapoint, because the list query is only
             // keyed by quickLinkId.
-            var quickLinkDatapoints = _dBService.GetDataListAsync<QuickLinkDatapointInfo>(quickLinkId).Result.Cast<QuickLinkDatapointInfo>().ToList()
+            var existingRelation = _dBService.GetDataListAsync<QuickLinkDatapointInfo>(quickLinkId).Result.Cast<QuickLinkDatapointInfo>().ToList()
                 .Where(x => x.QuickLinkId == quickLinkId && x.DatapointId == dataPointId)
                 .FirstOrDefault();
-            if (quickLinkDatapoints == null)
+            if (existingRelation == null)
             {
                 var quickLinkDatapointInfo = new QuickLinkDatapointInfo()
                 {
@@ -651,8 +651,8 @@ namespace CyreRo.Services
 
             // A datapoint shared with another quick link keeps its data. Only this link's relation
             // row is removed.
-            var quickLinks = _dBService.GetQuickLinkDatapointInfoAsync(dp.ID).Result?.Where(x => x.QuickLinkId != quickLinkId).ToList();
-            var isDatapointExistsForOtherLink = quickLinks.Any();
+            var otherLinkRelations = _dBService.GetQuickLinkDatapointInfoAsync(dp.ID).Result?.Where(x => x.QuickLinkId != quickLinkId).ToList();
+            var isDatapointExistsForOtherLink = otherLinkRelations.Any();
 
             if (isDatapointExistsForOtherLink)
             {
@@ -732,13 +732,13 @@ namespace CyreRo.Services
             }
             else
             {
-                var quickLinks = _dBService.GetDataListAsync<QuickLinkDatapointInfo>(quickLinkId).Result;
-                if (quickLinks != null)
+                var relations = _dBService.GetDataListAsync<QuickLinkDatapointInfo>(quickLinkId).Result;
+                if (relations != null)
                 {
-                    var quicK = quickLinks.Cast<QuickLinkDatapointInfo>().Where(x => x.DatapointId == dp.ID).FirstOrDefault();
-                    if (quicK != null)
+                    var relation = relations.Cast<QuickLinkDatapointInfo>().Where(x => x.DatapointId == dp.ID).FirstOrDefault();
+                    if (relation != null)
                     {
-                        if (_dBService.DeleteDataAsync(quicK).Result == 0)
+                        if (_dBService.DeleteDataAsync(relation).Result == 0)
                         {
                             throw new Exception("Delete QuickLinkDatapointInfo Failed");
                         }
