@@ -20,9 +20,8 @@ namespace CyreRo.Helpers
         /// </summary>
         private static string GetColorFromResource(string colorKey)
         {
-            Application.Current.Resources.TryGetValue(colorKey, out var windowTextColor);
-            windowTextColor = ((Color)windowTextColor).ToHex();
-            return windowTextColor.ToString();
+            Application.Current.Resources.TryGetValue(colorKey, out var color);
+            return ((Color)color).ToHex();
         }
 
         /// <summary>
@@ -294,7 +293,7 @@ namespace CyreRo.Helpers
             pointChart = null;
             // The limit lines start their scale at 0 when some reading lacks consumption and the
             // minimum is not negative. This matches the 0 used for those gaps in the line chart.
-            var dataSource = dataSourceModel != null && dataSourceModel.Any(p => p.ConsumptionValue == null)
+            var limitMinValue = dataSourceModel != null && dataSourceModel.Any(p => p.ConsumptionValue == null)
                                 && minChartConumptionValue >= 0
                                 ? 0 : minChartConumptionValue;
             if (showLowerLimitChart)
@@ -304,7 +303,7 @@ namespace CyreRo.Helpers
                     lowerLimitChart = new LineChart()
                     {
                         MaxValue = maxChartConsumptionValue,
-                        MinValue = dataSource,
+                        MinValue = limitMinValue,
                         LineAreaAlpha = 0,
                         Entries = lowerLimitEntries,
                         LineMode = LineMode.Straight,
@@ -324,7 +323,7 @@ namespace CyreRo.Helpers
                     upperLimitChart = new LineChart()
                     {
                         MaxValue = maxChartConsumptionValue,
-                        MinValue = dataSource,
+                        MinValue = limitMinValue,
                         LineAreaAlpha = 0,
                         Entries = upperLimitEntries,
                         LineMode = LineMode.Straight,

@@ -41,7 +41,7 @@ namespace CyreRo.ViewModels
         private string _dateIcon;
         private object _dateViewButtonBg;
         private object _datapointViewButtonBg;
-        private bool _IsDatapointToggleSelected;
+        private bool _isDatapointToggleSelected;
         private double _rotateDatapointColumnArrow;
         private double _rotateDateColumnArrow;
         private double _rotateStatusColumnArrow;
@@ -181,11 +181,11 @@ namespace CyreRo.ViewModels
         {
             get
             {
-                return _IsDatapointToggleSelected;
+                return _isDatapointToggleSelected;
             }
             set
             {
-                _IsDatapointToggleSelected = value;
+                _isDatapointToggleSelected = value;
                 RaisePropertyChanged(() => IsDatapointToggleSelected);
             }
         }
@@ -541,20 +541,20 @@ namespace CyreRo.ViewModels
                     _endDate = lastDate;
                     if (isClosed)
                     {
-                        // Extra row for the upcoming period. The timeStam variables bound the
-                        // window whose missing entries are counted, recallDataStart becomes the
-                        // row Date, and a becomes its TimeStamp.
-                        DateTime timeStamStart = date, timeStamp2End = lastDate, recallDataStart = date, a = date;
+                        // Extra row for the upcoming period. windowStart and windowEnd bound the
+                        // window whose missing entries are counted, rowDate becomes the row Date,
+                        // and rowTimeStamp becomes its TimeStamp.
+                        DateTime windowStart = date, windowEnd = lastDate, rowDate = date, rowTimeStamp = date;
                         switch (cycle)
                         {
                             case Cycle.Cycle_1_day:
                                 {
                                     // If today is the 5th at 14:00, the row is dated the 6th and
                                     // counts entries from the 5th at 12:00 up to the 6th at 12:00.
-                                    recallDataStart = timeStamp2End = date.AddDays(1);
-                                    timeStamStart = new DateTime(timeStamStart.Year, timeStamStart.Month, timeStamStart.Day, 12, 0, 0);
-                                    timeStamp2End = new DateTime(timeStamp2End.Year, timeStamp2End.Month, timeStamp2End.Day, 12, 0, 0);
-                                    a = timeStamp2End.Date;
+                                    rowDate = windowEnd = date.AddDays(1);
+                                    windowStart = new DateTime(windowStart.Year, windowStart.Month, windowStart.Day, 12, 0, 0);
+                                    windowEnd = new DateTime(windowEnd.Year, windowEnd.Month, windowEnd.Day, 12, 0, 0);
+                                    rowTimeStamp = windowEnd.Date;
                                 }
                                 break;
                             case Cycle.Cycle_1_week:
@@ -562,12 +562,12 @@ namespace CyreRo.ViewModels
                                     // date is the Monday of this week, so this moves to next
                                     // week's Monday. The counting window is anchored at a Thursday
                                     // noon and spans 7 days.
-                                    recallDataStart = date.AddDays(7);
-                                    timeStamStart = recallDataStart;
-                                    timeStamStart = DateTimeConvertor.StartOfWeek(timeStamStart, DayOfWeek.Thursday);
-                                    timeStamStart = new DateTime(timeStamStart.Year, timeStamStart.Month, timeStamStart.Day, 12, 0, 0);
-                                    timeStamp2End = timeStamStart.AddDays(7);
-                                    a = timeStamStart;
+                                    rowDate = date.AddDays(7);
+                                    windowStart = rowDate;
+                                    windowStart = DateTimeConvertor.StartOfWeek(windowStart, DayOfWeek.Thursday);
+                                    windowStart = new DateTime(windowStart.Year, windowStart.Month, windowStart.Day, 12, 0, 0);
+                                    windowEnd = windowStart.AddDays(7);
+                                    rowTimeStamp = windowStart;
                                 }
                                 break;
                             case Cycle.Cycle_1_month:
@@ -575,22 +575,22 @@ namespace CyreRo.ViewModels
                                     // Row Date is the 1st of next month. The window runs from the
                                     // 16th of this month up to the 16th of next month, and
                                     // TimeStamp is the 15th of next month.
-                                    recallDataStart = date.AddMonths(1);
-                                    timeStamStart = new DateTime(timeStamStart.Year, timeStamStart.Month, 16);
-                                    timeStamp2End = new DateTime(timeStamp2End.Year, timeStamp2End.Month, 15);
-                                    a = timeStamp2End.Date;
+                                    rowDate = date.AddMonths(1);
+                                    windowStart = new DateTime(windowStart.Year, windowStart.Month, 16);
+                                    windowEnd = new DateTime(windowEnd.Year, windowEnd.Month, 15);
+                                    rowTimeStamp = windowEnd.Date;
                                     // Adding a day makes the end bound exclusive on the 16th, so
                                     // entries made on the 15th still count.
-                                    timeStamp2End = timeStamp2End.AddDays(1);
+                                    windowEnd = windowEnd.AddDays(1);
                                 }
                                 break;
                         }
                         dateDataList.Add(new DateModel()
                         {
-                            Date = recallDataStart.Date,
-                            TimeStamp = a,
+                            Date = rowDate.Date,
+                            TimeStamp = rowTimeStamp,
                             DataPointCount = count,
-                            DataPointValueCount = GetDataCountPending(matrixInfo, timeStamStart, timeStamp2End)
+                            DataPointValueCount = GetDataCountPending(matrixInfo, windowStart, windowEnd)
                         });
                     }
                 }
@@ -929,13 +929,13 @@ namespace CyreRo.ViewModels
                 dateTime = _selectedDateForEntry.Value;
             }
 
-            long recallDataStart = DateTimeConvertor.FromDateTime(dateTime, true);
+            long timeStampStart = DateTimeConvertor.FromDateTime(dateTime, true);
             long timeStampEnd = DateTimeConvertor.FromDateTime(dateTime.AddDays(1), true);
             if (DataPointInfoList != null && DataPointInfoList.Any())
             {
-                DataEntryHelper.GetDatesBasedOnCycleForTrend(dateTime, DataPointInfoList.FirstOrDefault().CycleId, out recallDataStart, out timeStampEnd);
+                DataEntryHelper.GetDatesBasedOnCycleForTrend(dateTime, DataPointInfoList.FirstOrDefault().CycleId, out timeStampStart, out timeStampEnd);
             }
-            _startDate = DateTimeConvertor.ToDateTime(recallDataStart, DateTimeKind.Local);
+            _startDate = DateTimeConvertor.ToDateTime(timeStampStart, DateTimeKind.Local);
             _endDate = DateTimeConvertor.ToDateTime(timeStampEnd, DateTimeKind.Local);
         }
 
@@ -1012,29 +1012,35 @@ namespace CyreRo.ViewModels
             switch (togglerViewAction)
             {
                 case TogglerViewAction.None:
-                    Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor);
-                    Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor);
-                    DateViewButtonBg = quaternaryColor;
-                    DatapointViewButtonBg = primaryColor;
-                    DateIcon = "clock_green";
-                    DatapointIcon = "share_white";
+                    {
+                        Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor);
+                        Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor);
+                        DateViewButtonBg = quaternaryColor;
+                        DatapointViewButtonBg = primaryColor;
+                        DateIcon = "clock_green";
+                        DatapointIcon = "share_white";
+                    }
                     break;
                 case TogglerViewAction.Date:
-                    Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor1);
-                    Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor1);
-                    DateViewButtonBg = primaryColor1;
-                    DatapointViewButtonBg = quaternaryColor1;
-                    DateIcon = "clock_white";
-                    DatapointIcon = "share_green";
+                    {
+                        Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor);
+                        Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor);
+                        DateViewButtonBg = primaryColor;
+                        DatapointViewButtonBg = quaternaryColor;
+                        DateIcon = "clock_white";
+                        DatapointIcon = "share_green";
+                    }
                     break;
                 default:
-                    Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor2);
-                    Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor2);
-                    DateViewButtonBg = quaternaryColor2;
-                    DatapointViewButtonBg = primaryColor2;
-                    DateIcon = "clock_green";
-                    DatapointIcon = "share_white";
-                    IsDatapointToggleSelected = true;
+                    {
+                        Application.Current.Resources.TryGetValue("QuaternaryColor", out object quaternaryColor);
+                        Application.Current.Resources.TryGetValue("PrimaryColor", out object primaryColor);
+                        DateViewButtonBg = quaternaryColor;
+                        DatapointViewButtonBg = primaryColor;
+                        DateIcon = "clock_green";
+                        DatapointIcon = "share_white";
+                        IsDatapointToggleSelected = true;
+                    }
                     break;
             }
         }

@@ -19,13 +19,13 @@ namespace CyreRo.ViewModels
     /// </summary>
     public class QuickLinksViewModel : ViewModelBase
     {
-        private List<QuickLinkModel> _quickLink { get; set; }
+        private List<QuickLinkModel> _quickLinks;
         public List<QuickLinkModel> QuickLinks
         {
-            get => _quickLink;
+            get => _quickLinks;
             set
             {
-                _quickLink = value;
+                _quickLinks = value;
                 RaisePropertyChanged(() => QuickLinks);
             }
         }
@@ -146,11 +146,11 @@ namespace CyreRo.ViewModels
                 // raised twice.
                 QuickLinks = new List<QuickLinkModel>();
                 ShowError = false;
-                List<QuickLinkModel> qlmList = new List<QuickLinkModel>();
+                List<QuickLinkModel> quickLinkModels = new List<QuickLinkModel>();
 
                 foreach (var entry in quickLinks)
                 {
-                    qlmList.Add(new QuickLinkModel()
+                    quickLinkModels.Add(new QuickLinkModel()
                     {
                         Id = entry.Id,
                         Name = entry.Name,
@@ -166,7 +166,7 @@ namespace CyreRo.ViewModels
                     }
                 }
 
-                QuickLinks = qlmList;
+                QuickLinks = quickLinkModels;
 
                 // The app counts as synced only when no link is unsynced; with one unsynced link
                 // out of three this is false.

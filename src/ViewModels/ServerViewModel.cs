@@ -137,13 +137,13 @@ namespace CyreRo.ViewModels
             // With saved settings the connection is checked in the background as soon as the page
             // is built; without them the fields stay empty and the status stays at the enum
             // default.
-            var savedTokens = PreferenceService.GetServerSettings();
+            var savedSettings = PreferenceService.GetServerSettings();
 
-            if (savedTokens != null)
+            if (savedSettings != null)
             {
-                ServerIP = savedTokens.ServerIP;
-                ServerPort = savedTokens.ServerPort;
-                IsHttps = savedTokens.IsHttps;
+                ServerIP = savedSettings.ServerIP;
+                ServerPort = savedSettings.ServerPort;
+                IsHttps = savedSettings.IsHttps;
 
                 IsBusy = true;
 

@@ -12,7 +12,7 @@ namespace CyreRo.Views
         /// Builds one list row for the data-point list; all bindings resolve against the row's
         /// item, which must expose Date, DataPointValueCount and DataPointCount.
         /// </summary>
-        Grid LoadDataTemplate()
+        Grid LoadDateItem()
         {
             // Star widths add up to 100 on both idioms, so columns scale with row width; the
             // second row has height 0 and only the separator's negative top margin makes it

@@ -336,7 +336,7 @@ namespace CyreRo.Views
 			dateList.BackgroundColor = Color.White;
 			dateList.SelectionMode = SelectionMode.None;
 			dateList.SetBinding (VisualElement.IsVisibleProperty, new Binding ("IsDateViewVisible"));
-			var dateTemplate = new DataTemplate (LoadDataTemplate);
+			var dateTemplate = new DataTemplate (LoadDateItem);
 			dateList.ItemTemplate = dateTemplate;
 			listGrid.Children.Add (dateList);
 
