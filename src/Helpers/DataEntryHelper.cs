@@ -73,11 +73,9 @@ namespace CyreRo.Helpers
         {
             // Linear estimate of the reading y3 at x3 from the known readings (x1, y1) and (x2,
             // y2), with slope per day taken over x2 - x1.
-            TimeSpan tSpanX21, tSpanX31;
-            tSpanX21 = x2.Subtract(x1);
-            tSpanX31 = x3.Subtract(x1);
-            double dif_y2y1;
-            dif_y2y1 = y2 - y1;
+            TimeSpan tSpanX21 = x2.Subtract(x1);
+            TimeSpan tSpanX31 = x3.Subtract(x1);
+            double dif_y2y1 = y2 - y1;
 
             // If x3 equals x1 or the two readings are equal, the estimate is just y1.
             if (tSpanX31.TotalDays == 0 || dif_y2y1 == 0)

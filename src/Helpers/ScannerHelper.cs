@@ -68,7 +68,7 @@ namespace CyreRo.Helpers
         /// <returns>CounterInfo</returns>
         private static DatapointInfo GetDatapointInfo(IMobileService mobileService, IPreferenceService preferenceService, out long quickLinkId)
         {
-            var dataPointInfo = (DatapointInfo)null;
+            DatapointInfo dataPointInfo = null;
             var dataPointCounterDeviceName = ScannedResult;
             // Stays 0 when no counter matches.
             quickLinkId = 0;

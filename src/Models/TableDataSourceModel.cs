@@ -34,16 +34,7 @@ namespace CyreRo.Models
             get => this._counterValue;
             set
             {
-                if (value.HasValue)
-                {
-                    // The nullable is rebuilt from its value; null is kept as null, so it is
-                    // stored as given either way.
-                    this._counterValue = new Nullable<double>(value.Value);
-                }
-                else
-                {
-                    this._counterValue = null;
-                }
+                this._counterValue = value;
 
                 // Formatting happens only in this setter, so if CounterValueString is assigned
                 // directly it can disagree with the stored number.
@@ -59,14 +50,7 @@ namespace CyreRo.Models
             get => this._consumptionValue;
             set
             {
-                if (value.HasValue)
-                {
-                    this._consumptionValue = new Nullable<double>(value.Value);
-                }
-                else
-                {
-                    this._consumptionValue = null;
-                }
+                this._consumptionValue = value;
 
                 // ConsumptionValueString is kept in step only through this setter, in the same way
                 // as the counter value.

@@ -71,15 +71,13 @@ namespace CyreRo.Services
         public async Task<HttpResponseMessage> GetAsync(string apiUrl)
         {
             ValidateUrl(apiUrl);
-            var response = await httpClient.GetAsync(apiUrl);
-            return response;
+            return await httpClient.GetAsync(apiUrl);
         }
 
         public HttpResponseMessage PostAsync(string apiUrl, HttpContent content)
         {
             ValidateUrl(apiUrl);
-            var response = httpClient.PostAsync(apiUrl, content).Result;
-            return response;
+            return httpClient.PostAsync(apiUrl, content).Result;
         }
 
         public async Task<HttpResponseMessage> SendAsync(string apiUrl, HttpContent content, int timeout = 0)

@@ -17,15 +17,7 @@ namespace CyreRo.Services
         {
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Started");
 
-            var isConnected = false;
-            if(Connectivity.NetworkAccess == NetworkAccess.Internet)
-            {
-                isConnected = true;
-            }
-            else
-            {
-                isConnected = false;
-            }
+            var isConnected = Connectivity.NetworkAccess == NetworkAccess.Internet;
             _loggerService.Log(LogLevel.Debug, $"{MethodBase.GetCurrentMethod()} Completed {isConnected}");
             return isConnected;
         }

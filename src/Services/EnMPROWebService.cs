@@ -267,13 +267,7 @@ namespace CyreRo.Services
 
             try
             {
-                // This form content is never sent; the request below is a GET, and the token
-                // travels inside the URL built by the helper.
-                var content = new FormUrlEncodedContent(new[]
-                {
-                    new KeyValuePair<string, string>("token", this._userToken),
-                });
-
+                // The request is a GET, and the token travels inside the URL built by the helper.
                 var serviceUrl = this._serviceHelper.GetFormattedUrl(ServiceConstant.QuickLinksUrl, this._userToken, true);
                 this._loggerService.Log(LogLevel.Debug, "Calling webservice " + serviceUrl);
                 var response = await this._apiHttpClient.GetAsync(serviceUrl);
@@ -381,7 +375,7 @@ namespace CyreRo.Services
                     {
                         dataResponse.Code = ServiceResponseCode.InvalidServiceResponse;
                         // The server message is passed through as is and may be null.
-                        dataResponse.Message = serviceResponse.Msg == null ? null : (string)serviceResponse.Msg;
+                        dataResponse.Message = (string)serviceResponse.Msg;
                     }
 
                     this._loggerService.Log(LogLevel.Debug, $"Response  {dataResponse}");
@@ -412,9 +406,7 @@ namespace CyreRo.Services
             // This only swaps the current culture's decimal separator for a dot, so the input
             // should have been formatted with the current culture, as in the calls above. Example:
             // under a comma culture 12,5 becomes 12.5. Group separators are left in place.
-            var numberFormat = NumberFormatInfo.CurrentInfo;
-            value = value.Replace(numberFormat.NumberDecimalSeparator, ".");
-            return value;
+            return value.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
         }
 
         /// <summary>

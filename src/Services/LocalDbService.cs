@@ -133,7 +133,7 @@ namespace CyreRo.Services
                 _loggerService.Log(LogLevel.Information, "Transaction Started " + DateTime.Now.ToString());
                 // The existing rows are read once, before the loop. The loop relies on this
                 // snapshot to choose between insert and update for each link.
-                var existingQuickLinks = ((_dBService.GetDataAsync<QuickLink>(false).Result).Cast<QuickLink>()).ToList();
+                var existingQuickLinks = _dBService.GetDataAsync<QuickLink>(false).Result.Cast<QuickLink>().ToList();
 
                 foreach (var item in quickLinks)
                 {
@@ -571,7 +571,7 @@ namespace CyreRo.Services
             
             // Reads the rows again here, after the saves, so it sees the links that were just
             // inserted.
-            var quickLinksDB = ((_dBService.GetDataAsync<QuickLink>(false).Result).Cast<QuickLink>()).ToList();
+            var quickLinksDB = _dBService.GetDataAsync<QuickLink>(false).Result.Cast<QuickLink>().ToList();
             for (int i = 0;i < quickLinksDB.Count; i++)
             {
                 var quickLink = quickLinksDB[i];
@@ -754,7 +754,7 @@ namespace CyreRo.Services
             // are loaded and deleted. An empty list deletes nothing.
             if (values == null)
             {
-                values = ((_dBService.GetDataListAsync<DatapointValue>(dpId).Result).Cast<DatapointValue>()).ToList();
+                values = _dBService.GetDataListAsync<DatapointValue>(dpId).Result.Cast<DatapointValue>().ToList();
             }
             if (values != null)
             {
@@ -774,7 +774,7 @@ namespace CyreRo.Services
         private void SyncDataValues(DatapointInfo datapointLatest)
         {
             _loggerService.Log(LogLevel.Debug, $"SyncDataValues Started");
-            var values = ((_dBService.GetDataListAsync<DatapointValue>(datapointLatest.ID).Result).Cast<DatapointValue>()).ToList();
+            var values = _dBService.GetDataListAsync<DatapointValue>(datapointLatest.ID).Result.Cast<DatapointValue>().ToList();
             if (values != null && values.Any())
             {
                 // Only synced readings are reconciled; readings not yet sent are kept.

@@ -532,8 +532,7 @@ namespace CyreRo.ViewModels
             DateTime startDate = DateTime.Today;
             for (int i = 0; i < 12; ++i)
             {
-                DateTime date, lastDate;
-                date = PopulateDateForDateView(cycle, i, out lastDate);
+                DateTime date = PopulateDateForDateView(cycle, i, out DateTime lastDate);
                 if (i == 0)
                 {
                     startDate = lastDate;

@@ -108,7 +108,7 @@ namespace CyreRo.ViewModels
             string appVersionTextSize = default;
             string appVersionMobileTextSize = default;
 
-            WebViewSource sourceURL = (WebViewSource)string.Empty;
+            WebViewSource sourceURL = string.Empty;
 
             // Any language other than en-us, such as en-GB, falls through to the German documents.
             bool isCurrentLanguageEnglish = App.Language.Name.ToLower().Equals("en-us");
@@ -217,23 +217,21 @@ namespace CyreRo.ViewModels
                     // browsers in strict mode may ignore a unitless font-size.
                     mobileTextSize = _isTablet ? "30px" : "50";
 
-                    sb.AppendLine(string.Concat(@"<a style='color:#0F789B;font-family:Siemens_Roman_Font;font-size:" + mobileTextSize + "' href='" + userURL + "'>"));
+                    sb.AppendLine("<a style='color:#0F789B;font-family:Siemens_Roman_Font;font-size:" + mobileTextSize + "' href='" + userURL + "'>");
                 }
                 else
                 {
                     mobileTextSize = _isTablet ? "25px" : "17";
 
-                    sb.AppendLine(string.Concat(@"<a style='color:#0F789B;font-family:Siemens_Roman_Font;font-size:" +mobileTextSize + "' href='" + userURL + "'>"));
+                    sb.AppendLine("<a style='color:#0F789B;font-family:Siemens_Roman_Font;font-size:" + mobileTextSize + "' href='" + userURL + "'>");
                 }
 
-                sb.AppendLine(string.Concat(LocalizationResourceManager.Instance["UserManual"]));
+                sb.AppendLine(LocalizationResourceManager.Instance["UserManual"]);
                 sb.AppendLine("</a>");
                 sb.AppendLine("</body>");
                 sb.AppendLine("</html>");
 
                 htmlWebViewSource.Html = sb.ToString();
-
-                sb = null;
 
                 sourceURL = htmlWebViewSource;
             }
@@ -287,8 +285,7 @@ namespace CyreRo.ViewModels
                 }
 
                 sb.AppendLine("<html>");
-                sb.AppendLine("<body style=" + @"'" + @"font-family:Siemens_Roman_Font;font-size:" + appVersionTextSize + ";" + '\''
-                    + ">");
+                sb.AppendLine("<body style='font-family:Siemens_Roman_Font;font-size:" + appVersionTextSize + ";'>");
 
                 sb.AppendLine(@"<h4>");
                 sb.AppendLine("CyreRo");
@@ -310,8 +307,6 @@ namespace CyreRo.ViewModels
                 sb.AppendLine("</html>");
 
                 htmlWebViewSource.Html = sb.ToString();
-
-                sb = null;
 
                 sourceURL = htmlWebViewSource;
             }
@@ -348,8 +343,6 @@ namespace CyreRo.ViewModels
                 sb.AppendLine("</html>");
 
                 htmlWebViewSource.Html = sb.ToString();
-
-                sb = null;
 
                 sourceURL = htmlWebViewSource;
             }

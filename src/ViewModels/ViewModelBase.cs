@@ -103,8 +103,6 @@ namespace CyreRo.ViewModels
 
             LoggerService = ViewModelLocator.Resolve<ILoggerService>();
 
-            NavigationService = ViewModelLocator.Resolve<INavigationService>();
-
             MobileService = ViewModelLocator.Resolve<IMobileService>();
             PreferenceService = ViewModelLocator.Resolve<IPreferenceService>();
 

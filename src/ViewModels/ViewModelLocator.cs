@@ -84,8 +84,7 @@ namespace CyreRo.ViewModels
             viewModel.GetType().GetMethod(nameof(OnDisappearing)).Invoke(viewModel, null);
         }
 
-        public static T Resolve<T>(
-            ) where T : class
+        public static T Resolve<T>() where T : class
         {
             return _container.Resolve<T>();
         }
