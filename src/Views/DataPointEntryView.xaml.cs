@@ -13,7 +13,7 @@ namespace CyreRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DataPointEntryView : ContentPage
     {
-        Vector3 data;
+        Vector3 acceleration;
         bool isLandscape, isTrendTab;
 
         // Microchart settings
@@ -152,12 +152,12 @@ namespace CyreRo.Views
             // inside this main-thread callback, so the event thread never writes them.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                data = e.Reading.Acceleration;
+                acceleration = e.Reading.Acceleration;
 
                 // Y above 0.5 with little Z or X is read as upright portrait. A phone leaves
                 // landscape here, while a larger device enters it, so the two idioms are handled
                 // in reverse.
-                if (data.Z < 0.5f && data.Y > 0.5f && data.X < 0.4f)
+                if (acceleration.Z < 0.5f && acceleration.Y > 0.5f && acceleration.X < 0.4f)
                 {
                     if (Device.Idiom == TargetIdiom.Phone)
                     {
@@ -185,7 +185,7 @@ namespace CyreRo.Views
                 }
 
                 // Y below -0.5 means upside down, which leaves the expanded view on every idiom.
-                if (data.Z < 0.5f && data.Y < -0.5f && data.X < 0.4f)
+                if (acceleration.Z < 0.5f && acceleration.Y < -0.5f && acceleration.X < 0.4f)
                 {
                     if (isLandscape)
                     {
@@ -198,7 +198,7 @@ namespace CyreRo.Views
                 // X above 0.5 means turned on one side. This is where a phone expands, but only on
                 // the trend tab and only once; the isLandscape guard keeps the margins from being
                 // recomputed on every reading.
-                if (data.Z < 0.5f && data.Y < 0.4f && data.X > 0.5f)
+                if (acceleration.Z < 0.5f && acceleration.Y < 0.4f && acceleration.X > 0.5f)
                 {
                     if (Device.Idiom == TargetIdiom.Phone)
                     {
@@ -225,7 +225,7 @@ namespace CyreRo.Views
                 // The other side only ever collapses the view and never expands it. Readings that
                 // match no branch, such as a device lying flat with Z at or above 0.5, leave the
                 // state unchanged.
-                if (data.Z < 0.5f && data.Y < 0.4f && data.X < -0.5f && isLandscape)
+                if (acceleration.Z < 0.5f && acceleration.Y < 0.4f && acceleration.X < -0.5f && isLandscape)
                 {
                     isLandscape = false;
                     ChartUI.IsVisible = false;

@@ -29,13 +29,13 @@ namespace CyreRo.Views
                 DisplayInfo mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
                 // Screen width in device-independent units divided into twelfths; for example 1080
                 // pixels at density 3 gives 360 units, so one step is 30 units.
-                double density = mainDisplayInfo.Width / mainDisplayInfo.Density / 12d;
-                int phase = ((DataPointEntryViewModel)this.BindingContext).PlaceHolderChartWidth;
-                int current = ((DataPointEntryViewModel)this.BindingContext).ChartWidth;
+                double stepWidth = mainDisplayInfo.Width / mainDisplayInfo.Density / 12d;
+                int placeholderWidth = ((DataPointEntryViewModel)this.BindingContext).PlaceHolderChartWidth;
+                int chartWidth = ((DataPointEntryViewModel)this.BindingContext).ChartWidth;
                 // Integer division by 30 drops any remainder, so a width of 59 gives 1 step and
                 // any width under 30 gives 0, which makes the requested width zero.
-                int phaseWidth = phase / 30;
-                int currentWidth = current / 30;
+                int placeholderSteps = placeholderWidth / 30;
+                int chartSteps = chartWidth / 30;
                 this.barchartView.Chart = ((DataPointEntryViewModel)this.BindingContext).BarChartGraph;
                 // The line chart is assigned only when some entry is above zero; otherwise the
                 // view keeps whichever chart it already had.
@@ -47,7 +47,7 @@ namespace CyreRo.Views
                 this.lineChartUpperView.Chart = ((DataPointEntryViewModel)this.BindingContext).LineChartUpper;
                 this.lineCharLowerView.Chart = ((DataPointEntryViewModel)this.BindingContext).LineChartLower;
                 this.pointChartView.Chart = ((DataPointEntryViewModel)this.BindingContext).PointChart;
-                var width = currentWidth * density;
+                var width = chartSteps * stepWidth;
                 this.pointChartView.WidthRequest = width;
                 this.lineChartUpperView.WidthRequest = width;
                 this.lineCharLowerView.WidthRequest = width;
@@ -55,7 +55,7 @@ namespace CyreRo.Views
                 this.lineChartView.WidthRequest = width;
                 // The placeholder is sized from its own width, not the chart width, so it can
                 // differ from the other charts.
-                this.barchartPlaceholder.WidthRequest = phaseWidth * density;
+                this.barchartPlaceholder.WidthRequest = placeholderSteps * stepWidth;
             }, null);
 
         }
