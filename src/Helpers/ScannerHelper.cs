@@ -69,7 +69,7 @@ namespace CyreRo.Helpers
         private static DatapointInfo GetDatapointInfo(IMobileService mobileService, IPreferenceService preferenceService, out long quickLinkId)
         {
             DatapointInfo dataPointInfo = null;
-            var dataPointCounterDeviceName = ScannedResult;
+            var scannedCounterNumber = ScannedResult;
             // Stays 0 when no counter matches.
             quickLinkId = 0;
 
@@ -81,7 +81,7 @@ namespace CyreRo.Helpers
                 foreach (long key in App.DemoData.Keys)
                 {
                     var matrixInfo = (MatrixInfo)App.DemoData[key];
-                    dataPointInfo = matrixInfo?.Data?.Where(c => c.Counter?.Number == dataPointCounterDeviceName)?.FirstOrDefault();
+                    dataPointInfo = matrixInfo?.Data?.Where(c => c.Counter?.Number == scannedCounterNumber)?.FirstOrDefault();
                     if (dataPointInfo != null)
                     {
                         quickLinkId = key;
@@ -94,7 +94,7 @@ namespace CyreRo.Helpers
                 var data = mobileService.GetQuickLinksAsync().Result;
                 foreach (var quicklink in data)
                 {
-                    dataPointInfo = quicklink.MatrixDetails?.Data?.Where(c => c.Counter?.Number == dataPointCounterDeviceName)?.FirstOrDefault();
+                    dataPointInfo = quicklink.MatrixDetails?.Data?.Where(c => c.Counter?.Number == scannedCounterNumber)?.FirstOrDefault();
                     if (dataPointInfo != null)
                     {
                         quickLinkId = quicklink.Id;
