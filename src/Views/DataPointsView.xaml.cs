@@ -60,7 +60,7 @@ namespace CyreRo.Views
                 Source = ImageSource.FromFile("energymeter_black"),
                 Margin = GetMeterIconMargin(),
                 BackgroundColor = Color.Transparent,
-                Style = (Style)FindResource("Style_Image_Icon_Base"),
+                Style = (Style)FindStaticResource("Style_Image_Icon_Base"),
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
             header.Children.Add(meterIcon);
@@ -68,7 +68,7 @@ namespace CyreRo.Views
             var nameLabel = new Label
             {
                 AutomationId = "DatapointName",
-                Style = (Style)FindResource("Style_Label_ListItemHeaderBold"),
+                Style = (Style)FindStaticResource("Style_Label_ListItemHeaderBold"),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
@@ -78,7 +78,7 @@ namespace CyreRo.Views
             var unitLabel = new Label
             {
                 AutomationId = "UnitLbl",
-                Style = (Style)FindResource("Style_Label_ListItemHeaderBold"),
+                Style = (Style)FindStaticResource("Style_Label_ListItemHeaderBold"),
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 MinimumWidthRequest = 100
@@ -92,7 +92,7 @@ namespace CyreRo.Views
             {
                 Margin = new Thickness(0),
                 BackgroundColor = Color.Transparent,
-                Style = (Style)FindResource("Style_Image_Icon_Base"),
+                Style = (Style)FindStaticResource("Style_Image_Icon_Base"),
                 HorizontalOptions = LayoutOptions.Start
             };
 
@@ -128,7 +128,7 @@ namespace CyreRo.Views
             var currentLabel = new Label
             {
                 AutomationId = "CurrentLbl",
-                Style = (Style)FindResource("Style_Label_Gray_ControlName")
+                Style = (Style)FindStaticResource("Style_Label_Gray_ControlName")
             };
             currentLabel.SetBinding(Label.TextProperty, "CurrentValueLabel");
             currentRow.Children.Add(currentLabel);
@@ -136,7 +136,7 @@ namespace CyreRo.Views
             var currentValue = new Label
             {
                 AutomationId = "CurrentValue",
-                Style = (Style)FindResource("Style_Label_Medium_ControlValue")
+                Style = (Style)FindStaticResource("Style_Label_Medium_ControlValue")
             };
             currentValue.SetBinding(Label.TextProperty, "CurrentValue");
             currentRow.Children.Add(currentValue);
@@ -153,7 +153,7 @@ namespace CyreRo.Views
             var pastLabel = new Label
             {
                 AutomationId = "PastLbl",
-                Style = (Style)FindResource("Style_Label_Gray_ControlName")
+                Style = (Style)FindStaticResource("Style_Label_Gray_ControlName")
             };
             pastLabel.SetBinding(Label.TextProperty, "PastValueLabel");
             pastRow.Children.Add(pastLabel);
@@ -161,7 +161,7 @@ namespace CyreRo.Views
             var pastValue = new Label
             {
                 AutomationId = "PastValue",
-                Style = (Style)FindResource("Style_Label_Medium_ControlValue")
+                Style = (Style)FindStaticResource("Style_Label_Medium_ControlValue")
             };
             pastValue.SetBinding(Label.TextProperty, "PastValue");
             pastRow.Children.Add(pastValue);
@@ -174,7 +174,7 @@ namespace CyreRo.Views
             {
                 HeightRequest = 2,
                 Margin = new Thickness(-15, 0, -15, 0),
-                BackgroundColor = (Color)FindResource("col_listItemSeparator")
+                BackgroundColor = (Color)FindStaticResource("col_listItemSeparator")
             };
             content.Children.Add(separator);
 
@@ -219,18 +219,6 @@ namespace CyreRo.Views
                 return new Thickness(0, 0, 10, 0);
 
             return default(Thickness);
-        }
-
-        /// <summary>
-        /// Page-level resources take precedence over application resources with the same key. If
-        /// neither holds the key, the application dictionary's indexer throws KeyNotFoundException.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-
-            return Application.Current.Resources[key];
         }
     }
 }
